@@ -1,0 +1,2 @@
+using Microsoft.AspNetCore.Components.Routing;
+namespace Minevo.Apps.ParentMaui.Components.Pages { public partial class NotFound { } }
