@@ -8,7 +8,7 @@ public static class MauiProgram
 
     internal static string ResolveApiBase()
     {
-        return "https://school-api.example/";
+        return Preferences.Default.Get("api_base", "https://school-api.example/");
     }
 
     public static MauiApp CreateMauiApp()

@@ -51,6 +51,6 @@ public static class MauiProgram
 
     internal static string ResolveApiBase()
     {
-        return "https://attendance-gateway.example/";
+        return Preferences.Default.Get("api_base", "https://attendance-gateway.example/");
     }
 }

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Components;
 using Minevo.Apps.ApiClient;
 using Minevo.Apps.SupervisorMaui.Services;
 

@@ -1,0 +1,9 @@
+namespace Minevo.Apps.SupervisorMaui.Services;
+
+public interface IQrScannerService
+{
+    /// <summary>
+    /// Returns null when nothing is scanned, so callers must handle null.
+    /// </summary>
+    Task<string?> ScanAsync();
+}

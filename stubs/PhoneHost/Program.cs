@@ -1,0 +1,2 @@
+// Placeholder: the phone stand-in is being written.
+System.Console.WriteLine("PhoneHost");

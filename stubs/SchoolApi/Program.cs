@@ -1,0 +1,2 @@
+// Placeholder: the SchoolApi stand-in is being written.
+System.Console.WriteLine("SchoolApi");
