@@ -2,6 +2,6 @@ namespace Minevo.Apps.SupervisorMaui;
 
 public class App : Application
 {
-    // MainPage hides the bar of the NavigationPage it sits in; the QR scanner is pushed modally on it.
-    protected override Window CreateWindow(IActivationState? activationState) => new(new NavigationPage(new MainPage()));
+    // The Blazor layout draws its own menu; the QR scanner is pushed modally on MainPage.
+    protected override Window CreateWindow(IActivationState? activationState) => new(new MainPage());
 }

@@ -1,9 +1,7 @@
 namespace Minevo.Apps.SupervisorMaui.Services;
 
+/// <summary>Returns null when nothing is scanned.</summary>
 public interface IQrScannerService
 {
-    /// <summary>
-    /// Returns null when nothing is scanned, so callers must handle null.
-    /// </summary>
     Task<string?> ScanAsync();
 }

@@ -1,50 +1,28 @@
-using Minevo.Apps.ApiClient;
-using Microsoft.Maui.Storage;
 using System.Text.Json;
+using Minevo.Apps.ApiClient;
 
 namespace Minevo.Apps.SupervisorMaui.Services;
 
-/// <summary>Simple local queue for teacher check-ins while offline (Preferences-backed).</summary>
+/// <summary>Check-ins kept while offline (Preferences-backed); FlushAsync sends them and keeps the failed ones.</summary>
 public sealed class OfflineAttendanceQueue
 {
     private const string Key = "minevo_offline_checkins";
 
-    public void Enqueue(Guid studentId, string method)
-    {
-        // A missing entry reads as an empty list.
-        var list = JsonSerializer.Deserialize<List<Item>>(Preferences.Default.Get(Key, "[]")) ?? new List<Item>();
-        list.Add(new Item(studentId, method, DateTimeOffset.UtcNow));
-        Preferences.Default.Set(Key, JsonSerializer.Serialize(list));
-    }
+    public void Enqueue(Guid studentId, string method) => Save(Read().Append(new Item(studentId, method, DateTimeOffset.UtcNow)));
 
     public async Task<int> FlushAsync(MinevoApiClient api)
     {
-        var list = JsonSerializer.Deserialize<List<Item>>(Preferences.Default.Get(Key, "[]")) ?? new List<Item>();
-        if (list.Count == 0)
-        {
-            return 0;
-        }
+        var list = Read();
         var left = new List<Item>();
-        var ok = 0;
         foreach (var i in list)
-        {
-            try
-            {
-                await api.CheckInAsync(i.StudentId, i.Method, false, default);
-                ok++;
-            }
-            catch
-            {
-                // Any exception keeps this check-in queued so a later flush retries it.
-                left.Add(i);
-            }
-        }
-
-        // Writing back only the failed items drops the sent ones and keeps the rest in their
-        // original order for the next flush.
-        Preferences.Default.Set(Key, JsonSerializer.Serialize(left));
-        return ok;
+            try { await api.CheckInAsync(i.StudentId, i.Method, false, default); }
+            catch { left.Add(i); }
+        Save(left);
+        return list.Count - left.Count;
     }
+
+    private static List<Item> Read() => JsonSerializer.Deserialize<List<Item>>(Preferences.Default.Get(Key, "[]")) ?? new();
+    private static void Save(IEnumerable<Item> items) => Preferences.Default.Set(Key, JsonSerializer.Serialize(items));
 
     private sealed record Item(Guid StudentId, string Method, DateTimeOffset At);
 }
