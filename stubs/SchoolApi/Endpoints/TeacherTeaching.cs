@@ -1,0 +1,11 @@
+// Part of the SchoolApi stand-in (the school's API server).
+using Minevo.Apps.ApiClient;
+
+namespace SchoolApi;
+
+public static class TeacherTeachingEndpoints
+{
+    public static void Map(RouteGroupBuilder api)
+    {
+    }
+}
