@@ -50,6 +50,7 @@ public static class SchoolApiServer
         SupervisorEndpoints.Map(api);
         TeacherAttendanceEndpoints.Map(api);
         TeacherTeachingEndpoints.Map(api);
+        ReportEndpoints.Map(api);
         await app.StartAsync();
         return app;
     }

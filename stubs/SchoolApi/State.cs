@@ -211,6 +211,25 @@ public sealed class State
 
     public NotificationDto Dto(Notice n) => new(n.Id, n.UserId, n.StudentId, n.EventKey, n.Title, n.Body, n.At);
 
+    public (int Pos, int Neg) Points(Guid studentId, string term)
+    {
+        var t = Tallies.Where(x => x.StudentId == studentId && x.Term == term).ToList();
+        return (t.Sum(x => x.Positive), t.Sum(x => x.Negative));
+    }
+
+    /// <summary>The average is the mean of the monitoring mark and the scores entered; none before a quiz or exam is entered.</summary>
+    public GradeBookRowDto GradeRow(Pupil p, string term)
+    {
+        var (pos, neg) = Points(p.Id, term);
+        var mark = ContinuousMark(pos, neg);
+        var g = Grades.FirstOrDefault(x => x.StudentId == p.Id && x.Term == term);
+        var scores = new[] { g?.Quiz, g?.Exam }.Where(x => x is not null).Select(x => x!.Value).ToList();
+        decimal? avg = scores.Count == 0 ? null : Math.Round((mark + scores.Sum()) / (scores.Count + 1), 2);
+        return new GradeBookRowDto(p.Id, p.FirstName, p.LastName, mark, g?.Quiz, g?.Exam, avg);
+    }
+
+    public List<Pupil> InClass(Guid classId) => Students.Where(p => p.ClassId == classId).OrderBy(p => p.LastName).ThenBy(p => p.FirstName).ToList();
+
     /// <summary>Monitoring mark: base + coefficient × (positives − negatives), kept between 0 and the ceiling the negatives allow.</summary>
     public decimal ContinuousMark(int pos, int neg)
     {

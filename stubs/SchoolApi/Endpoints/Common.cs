@@ -59,6 +59,54 @@ public static class CommonEndpoints
                 $"text-anchor=\"middle\" fill=\"#fff\" font-family=\"sans-serif\">{p.FirstName[..1]}{p.LastName[..1]}</text></svg>";
             return Results.Bytes(Encoding.UTF8.GetBytes(svg), "image/svg+xml");
         });
+        MapShared(api);
+    }
+
+    record NoteWrite(string? Title, string? Body, bool IsImportant, string? To);
+
+    static void MapShared(RouteGroupBuilder api)
+    {
+        api.MapGet("/students/{id:guid}/schedule", (Guid id, HttpContext ctx, State s) =>
+            s.VisiblePupil(ctx.Me(), id) is not { } p || s.ClassOf(p) is not { } c ? Api.NotFound("لا جدول لهذا التلميذ")
+            : Results.Ok(new WeeklyScheduleDto(c.Id, c.Id, c.Slots.OrderBy(x => x.Day).ThenBy(x => x.Start)
+                .Select(x => new ScheduleSlotDto(x.Day, x.Start, x.End, State.Key(x.Subject), c.TeacherId, s.SubjectName(x.Subject), x.Cycle)).ToList())));
+
+        // A parent sees the requests they made, a teacher those about their pupils, the supervisor all.
+        api.MapGet("/meetings", (HttpContext ctx, State s) =>
+        {
+            var pupils = s.StudentsOf(ctx.Me()).ToDictionary(p => p.Id);
+            return s.Meetings.Where(m => pupils.ContainsKey(m.StudentId)).OrderBy(m => m.Status != "Pending").ThenBy(m => m.Date)
+                .Select(m => new MeetingRequestDto(m.Id, m.StudentId, pupils[m.StudentId].FullName, m.Date, m.Time, m.Note, m.Status, m.Reply)).ToList();
+        });
+
+        api.MapGet("/notebook/inbox", (HttpContext ctx, State s) =>
+            s.StudentsOf(ctx.Me()).Select(p => (p, n: s.Notebook.Where(n => n.StudentId == p.Id).OrderBy(n => n.At).ToList()))
+                .Where(x => x.n.Count > 0).OrderByDescending(x => x.n[^1].At)
+                .Select(x => new NotebookInboxItemDto(x.p.Id, x.p.FullName, x.n[^1].Body, x.n[^1].At, x.n[^1].AuthorName, x.n.Count)).ToList());
+
+        api.MapGet("/notebook/{id:guid}", (Guid id, HttpContext ctx, State s) =>
+            s.VisiblePupil(ctx.Me(), id) is null ? Api.NotFound("التلميذ غير موجود")
+            : Results.Ok(s.Notebook.Where(n => n.StudentId == id).OrderBy(n => n.At)
+                .Select(n => new NotebookMessageDto(n.Id, id, n.Body, n.Important, n.At, n.Role, n.AuthorName)).ToList()));
+
+        // The thread is the pupil's: a parent's note reaches the class teacher (or the supervisors when sent to «الإدارة»), staff notes reach the parents.
+        api.MapPost("/notebook/{id:guid}", (Guid id, NoteWrite b, HttpContext ctx, State s) =>
+        {
+            var u = ctx.Me();
+            if (s.VisiblePupil(u, id) is not { } p) return Api.NotFound("التلميذ غير موجود");
+            if (string.IsNullOrWhiteSpace(b.Body)) return Api.Bad("اكتب نص الرسالة");
+            var n = new Note { StudentId = id, Title = b.Title ?? "مراسلة", Body = b.Body.Trim(), Important = b.IsImportant, To = b.To, At = DateTimeOffset.Now };
+            s.Author(n, u);
+            s.Notebook.Add(n);
+            if (n.Role == "Parent")
+            {
+                var to = b.To == "الإدارة" ? s.Users.Where(State.IsStaffWide).Select(x => x.Id).ToList() : new List<Guid> { s.ClassOf(p)?.TeacherId ?? Guid.Empty };
+                foreach (var t in to) s.Notify(t, id, "message", $"رسالة من ولي {p.FirstName}", $"{u.Name}: {n.Body}");
+            }
+            else
+                s.NotifyParents(id, "notebook", (n.Important ? "هام: " : "") + (n.Role == "Teacher" ? "رسالة من المعلم" : "رسالة من الإدارة"), n.Body);
+            return Results.Ok();
+        });
     }
 
     public static MonthAttendanceDto Month(State s, Guid id, int year, int month)
