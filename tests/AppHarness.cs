@@ -1,0 +1,46 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Storage;
+using Minevo.Apps.ApiClient;
+
+namespace Minevo.Tests;
+
+/// <summary>
+/// One app as the phone stand-in runs it: device services in a fresh data folder, a fresh SchoolApi
+/// stand-in saved as "api_base", the app's own MauiProgram.CreateMauiApp() services behind bUnit.
+/// </summary>
+public sealed class AppHarness : IAsyncDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("minevo-test-").FullName;
+    private readonly SchoolApiFixture _school = new();
+
+    public BunitContext Ui { get; } = new();
+    public MauiApp App { get; private set; } = null!;
+    public string ApiBase => _school.BaseUrl;
+
+    public NavigationManager Nav => Ui.Services.GetRequiredService<NavigationManager>();
+    public MinevoApiClient Api => Get<MinevoApiClient>();
+    public T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
+
+    public static async Task<AppHarness> StartAsync(Func<MauiApp> createMauiApp)
+    {
+        var h = new AppHarness();
+        await h._school.InitializeAsync();
+        PhoneHost.Device.Install(h._dir);
+        Preferences.Default.Set("api_base", h.ApiBase);
+        h.App = createMauiApp();
+        h.Ui.Services.AddFallbackServiceProvider(h.App.Services);
+        h.Ui.JSInterop.Mode = JSRuntimeMode.Loose;
+        return h;
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await Ui.DisposeAsync();
+        App.Dispose();
+        await _school.DisposeAsync();
+        try { Directory.Delete(_dir, true); } catch (IOException) { }
+    }
+}
