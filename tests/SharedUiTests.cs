@@ -74,3 +74,27 @@ public class SharedUiTests
         Assert.False(raised);
     }
 }
+
+public class StudentFileTests
+{
+    [Fact]
+    public async Task TeacherStudentFile_TabsShowPupilGuardiansTodayAndMonth()
+    {
+        await using var h = await AppHarness.StartAsync(Minevo.Apps.TeacherMaui.MauiProgram.CreateMauiApp);
+        await h.Api.LoginWithCodeAsync("TCH2026");
+        var s = (await h.Api.GetStudentsAsync()).Single(x => x.QrCode == "STU-3001");
+        var g = (await h.Api.GetGuardiansAsync(s.Id))[0];
+        await h.Api.PostChildDayEventAsync(s.Id, "Note", "زيارة الممرضة", null, "health");
+        var month = await h.Api.GetMonthAttendanceAsync(s.Id, DateTime.Today.Year, DateTime.Today.Month);
+
+        var cut = h.Ui.Render<Minevo.Apps.TeacherMaui.Components.Pages.StudentDetail>(p => p.Add(x => x.Id, s.Id));
+        cut.WaitForAssertion(() => Assert.Contains("زيارة الممرضة", cut.Markup));
+        Assert.StartsWith("data:image/", cut.Find(".sf-av img").GetAttribute("src"));
+        Assert.Contains(s.QrCode, cut.Markup);
+
+        cut.FindAll(".sf-tabs button").Single(b => b.TextContent == "العائلة").Click();
+        Assert.Contains(g.Phone, cut.Markup);
+        cut.FindAll(".sf-tabs button").Single(b => b.TextContent == "يوميات").Click();
+        Assert.Contains($"{month!.PresenceRate:0}%", cut.Markup);
+    }
+}
