@@ -73,12 +73,13 @@ public static class Ai
         var qs = Enumerable.Range(0, Math.Clamp(count, 1, 20)).Select(i =>
         {
             var t = texts.Count == 0 ? l.TitleAr : texts[i % texts.Count]!;
-            return new ActivityQuestionDto(Guid.NewGuid(), i % 2 == 0 ? "ShortAnswer" : "TrueFalse",
+            return new ActivityQuestionDto(Guid.NewGuid(), i % 2 == 0 ? "Open" : "TrueFalse",
                 i % 2 == 0 ? $"({i + 1}) اشرح بكلماتك: {t}" : $"({i + 1}) صحيح أم خطأ؟ «{t}»",
                 i % 2 == 0 ? new List<string>() : new List<string> { "صحيح", "خطأ" }, i % 2 == 0 ? t : "صحيح",
                 $"مأخوذ من درس «{l.TitleAr}».", l.Contents.FirstOrDefault()?.Idea ?? l.TitleAr, difficulty);
         }).ToList();
-        return new ActivityDraftDto(Guid.NewGuid(), $"{type}: {l.TitleAr}",
+        var label = type switch { "Homework" => "واجب منزلي", "Quiz" => "تقويم", "Remedial" => "مراجعة", "Support" => "دعم", "Challenge" => "تحدّي", _ => type };
+        return new ActivityDraftDto(Guid.NewGuid(), $"{label}: {l.TitleAr}",
             $"نشاط مدته {minutes} دقيقة حول «{l.TitleAr}» ({s.SubjectName(l.Subject)}، السنة {l.Grade}). أجب عن الأسئلة {qs.Count}.",
             new List<string> { l.Contents.FirstOrDefault()?.Idea ?? l.TitleAr }, qs, difficulty, minutes, l.Id,
             l.Contents.Select(c => c.Id).ToList(), true, "Draft", type, "ar", null, $"من درس «{l.TitleAr}»");

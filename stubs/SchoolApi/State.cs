@@ -25,7 +25,7 @@ public sealed class Guardian { public Guid Id; public string FirstName = "", Las
 public sealed class Pupil
 {
     public Guid Id, ClassId; public string FirstName = "", LastName = "", QrCode = "", Gender = "";
-    public DateOnly Birth; public bool Photo; public string? Allergies, MedicalNotes, EmergencyPhone, PreferredName, History;
+    public DateOnly Birth; public bool Photo; public string? Allergies, MedicalNotes, EmergencyPhone, PreferredName, History, Today;
     public List<Guardian> Guardians = new();
     public string FullName => $"{FirstName} {LastName}";
 }
@@ -34,7 +34,7 @@ public sealed class Attendance
     public Guid StudentId; public DateOnly Date; public string Status = "Present", Method = "", Gate = "";
     public DateTimeOffset? CheckInAt, CheckOutAt, MealAt; public string? Reason;
 }
-public sealed class DayEvent { public Guid Id = Guid.NewGuid(), StudentId; public string Type = "", Title = "", IconKey = ""; public string? Body; public DateTimeOffset At; }
+public sealed class DayEvent { public Guid Id = Guid.NewGuid(), StudentId; public string Type = "", Title = "", IconKey = ""; public string? Body; public double Hour; public DateTimeOffset At; }
 public sealed class Notice { public Guid Id = Guid.NewGuid(); public Guid? UserId, StudentId; public string EventKey = "", Title = "", Body = ""; public int HoursAgo; public DateTimeOffset At; }
 public sealed class Homework { public Guid Id = Guid.NewGuid(), ClassId; public Guid? StudentId; public string Title = "", Instructions = ""; public int Day, Due; public DateOnly AssignedOn; public DateOnly? DueOn; }
 public sealed class Meeting { public Guid Id = Guid.NewGuid(), StudentId, ParentId; public int Day; public DateOnly Date; public string Time = "", Status = "Pending"; public string? Note, Reply; }
@@ -92,7 +92,7 @@ public sealed class State
     public List<StudyHall> StudyHalls = new();
     public List<Absence> TeacherAbsences = new();
     public Dictionary<string, Guid> Tokens = new();
-    public Dictionary<Guid, ActivityDraftDto> Drafts = new();
+    public Dictionary<Guid, (ActivityDraftDto Draft, Guid? ClassId)> Drafts = new();
 
     public static DateOnly Today => DateOnly.FromDateTime(DateTime.Now);
     public static bool SchoolDay(DateOnly d) => d.DayOfWeek is not (DayOfWeek.Friday or DayOfWeek.Saturday);
@@ -142,6 +142,14 @@ public sealed class State
                 s.Events.Add(new DayEvent { StudentId = p.Id, Type = "Exited", Title = "خروج من المدرسة", IconKey = "exit", At = at.Date.AddHours(15.5) });
             }
         }
+        // Today: a pupil's "today" letter checks them in this morning; seeded events carry their hour of today.
+        foreach (var p in s.Students.Where(p => p.Today is "P" or "L"))
+        {
+            var at = new DateTimeOffset(Today.ToDateTime(new TimeOnly(p.Today == "L" ? 8 : 7, p.Today == "L" ? 20 : 50)));
+            s.Attendance.Add(new Attendance { StudentId = p.Id, Date = Today, Status = p.Today == "L" ? "Late" : "Present", Method = "Qr", CheckInAt = at });
+            s.Events.Add(new DayEvent { StudentId = p.Id, Type = "Entered", Title = p.Today == "L" ? "دخول القسم (متأخر)" : "دخول القسم", IconKey = "enter", At = at });
+        }
+        foreach (var e in s.Events.Where(e => e.Hour > 0)) e.At = new DateTimeOffset(Today.ToDateTime(TimeOnly.MinValue)).AddHours(e.Hour);
         return s;
     }
 
