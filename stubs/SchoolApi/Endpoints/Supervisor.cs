@@ -46,7 +46,8 @@ public static class SupervisorEndpoints
         sup.MapGet("/stats", (DateOnly from, DateOnly to, Guid? classId, Guid? studentId, State s) =>
         {
             var pupils = s.Students.Where(p => (classId is null || p.ClassId == classId) && (studentId is null || p.Id == studentId)).ToList();
-            var days = Enumerable.Range(0, Math.Max(0, to.DayNumber - from.DayNumber + 1)).Select(from.AddDays).Where(State.SchoolDay).ToList();
+            var days = Enumerable.Range(0, Math.Max(0, to.DayNumber - from.DayNumber + 1)).Select(from.AddDays)
+                .Where(d => State.SchoolDay(d) || s.Attendance.Any(a => a.Date == d)).ToList(); // a day off counts once someone came
             int Count(IEnumerable<Pupil> ps, IEnumerable<DateOnly> ds, string st) => ps.Sum(p => ds.Count(d => s.AttendanceOn(p.Id, d)?.Status == st));
             SupervisorPersonStatDto Person(Guid id, string name, List<Pupil> ps) => new(id, name, Count(ps, days, "Present"), Count(ps, days, "Late"), Count(ps, days, "Absent"));
             return new SupervisorStatsDto(from, to, Count(pupils, days, "Present"), Count(pupils, days, "Late"), Count(pupils, days, "Absent"), pupils.Count,

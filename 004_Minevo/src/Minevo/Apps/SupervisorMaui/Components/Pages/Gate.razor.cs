@@ -81,7 +81,9 @@ public partial class Gate
 
     private static string StatusAr(string s) => s.ToLowerInvariant() switch
     {
-        "present" or "leftearly" => "في المدرسة",
+        "present" => "في المدرسة",
+        "leftearly" => "خروج استثنائي",
+        "out" => "خرج",
         "late" => "متأخر",
         "absent" => "غائب",
         _ => "لم يُسجَّل",
