@@ -25,6 +25,7 @@ sealed class BrowserWebViewManager(IServiceProvider services, Uri baseUri, IFile
 
         """;
 
+    readonly Uri _baseUri = baseUri;
     WebSocket? _socket;
     Task _sending = Task.CompletedTask;
 
@@ -53,7 +54,7 @@ sealed class BrowserWebViewManager(IServiceProvider services, Uri baseUri, IFile
                 if (r.MessageType == WebSocketMessageType.Close) break;
                 text.Write(buffer, 0, r.Count);
                 if (!r.EndOfMessage) continue;
-                MessageReceived(baseUri, Encoding.UTF8.GetString(text.GetBuffer(), 0, (int)text.Length));
+                MessageReceived(_baseUri, Encoding.UTF8.GetString(text.GetBuffer(), 0, (int)text.Length));
                 text.SetLength(0);
             }
         }
