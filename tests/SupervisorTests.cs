@@ -19,6 +19,15 @@ public class SupervisorTests
         return h;
     }
 
+    // Loaded: rendered again after OnInitializedAsync, and the renderer idle, so handlers found now stay valid.
+    private static IRenderedComponent<T> Loaded<T>(AppHarness h) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        var cut = h.Ui.Render<T>();
+        cut.WaitForState(() => cut.RenderCount > 1);
+        cut.InvokeAsync(() => { }).Wait();
+        return cut;
+    }
+
     private static MinevoApiClient Client(AppHarness h) => new(new HttpClient { BaseAddress = new Uri(h.ApiBase) }, new MemoryTokenStore());
 
     [Fact]
@@ -27,22 +36,22 @@ public class SupervisorTests
         await using var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
         var tokens = h.Get<ITokenStore>();
         var cut = h.Ui.Render<Login>();
-        void Try(string code) { cut.Find("input").Change(code); cut.Find("button").Click(); }
+        async Task Try(string code) { await cut.Find("input").ChangeAsync(new() { Value = code }); await cut.Find("button").ClickAsync(new()); }
 
-        Try("tch2026");
+        await Try("tch2026");
         cut.WaitForAssertion(() => Assert.Contains("هذا الرمز لتطبيق الأستاذ أو ولي الأمر", cut.Markup));
         Assert.Null(await tokens.GetAccessTokenAsync());
 
         Preferences.Default.Set("api_base", "http://127.0.0.1:9/"); // nothing listens: a request would fail otherwise
-        Try(" ab1 ");
-        Assert.Contains("اكتب رمز البطاقة كاملاً", cut.Markup);
+        await Try(" ab1 ");
+        cut.WaitForAssertion(() => Assert.Contains("اكتب رمز البطاقة كاملاً", cut.Markup));
         Assert.Equal("AB1", cut.Find("input").GetAttribute("value"));
 
         Preferences.Default.Set("api_base", h.ApiBase);
         foreach (var code in new[] { " gate2026", "sup2026 " })
         {
             h.Nav.NavigateTo("/login");
-            Try(code);
+            await Try(code);
             cut.WaitForAssertion(() => Assert.Equal("http://localhost/", h.Nav.Uri));
             Assert.NotNull(await tokens.GetAccessTokenAsync());
         }
@@ -57,7 +66,7 @@ public class SupervisorTests
     public async Task Home_ProfileStatsRangesAndFilters()
     {
         await using var h = await SignedIn();
-        var cut = h.Ui.Render<Home>();
+        var cut = Loaded<Home>(h);
         cut.WaitForAssertion(() => Assert.Contains("SUP2026", cut.Markup));
         Assert.Contains("كريم حداد", cut.Markup);
         Assert.Equal(new[] { "2", "8" }, cut.FindAll(".minevo-card")[0].QuerySelectorAll("strong").Skip(1).Select(x => x.TextContent));
@@ -66,21 +75,20 @@ public class SupervisorTests
 
         foreach (var (label, from) in new[] { ("اليوم", Today), ("الأسبوع", Today.AddDays(-6)), ("الشهر", new DateOnly(Today.Year, Today.Month, 1)) })
         {
-            cut.FindAll(".filters button").Single(b => b.TextContent == label).Click();
-            cut.WaitForAssertion(() => Assert.Equal(DaysFrom(from), Shown()));
+            await cut.FindAll(".filters button").Single(b => b.TextContent == label).ClickAsync(new()); // awaits the handler's stats load
+            Assert.Equal(DaysFrom(from), Shown());
             Assert.Contains("on", cut.FindAll(".filters button").Single(b => b.TextContent == label).ClassList);
         }
-        cut.FindAll(".filters button")[0].Click();
-        cut.WaitForAssertion(() => Assert.Equal("3", cut.Find(".minevo-stats .s.g b").TextContent)); // this morning's arrivals
+        await cut.FindAll(".filters button")[0].ClickAsync(new());
+        Assert.Equal("3", cut.Find(".minevo-stats .s.g b").TextContent); // this morning's arrivals
 
-        var roster = await h.Api.GetSupervisorRosterAsync();
-        var c3 = roster.Single(c => c.Name == "السنة الثالثة أ");
-        cut.FindAll("select")[0].Change(c3.Id.ToString());
-        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll("select")[1].QuerySelectorAll("option").Length));
+        var c3 = (await h.Api.GetSupervisorRosterAsync()).Single(c => c.Name == "السنة الثالثة أ");
+        await cut.FindAll("select")[0].ChangeAsync(new() { Value = c3.Id.ToString() });
+        Assert.Equal(4, cut.FindAll(".minevo-card")[3].QuerySelectorAll(".minevo-row").Length);
+        Assert.Equal(5, cut.FindAll("select")[1].QuerySelectorAll("option").Length);
         Assert.DoesNotContain("السنة الخامسة أ", cut.FindAll(".minevo-card")[2].TextContent);
-        var amina = c3.Students.Single(s => s.FirstName == "أمينة");
-        cut.FindAll("select")[1].Change(amina.Id.ToString());
-        cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".minevo-card")[3].QuerySelectorAll(".minevo-row")));
+        await cut.FindAll("select")[1].ChangeAsync(new() { Value = c3.Students.Single(s => s.FirstName == "أمينة").Id.ToString() });
+        Assert.Single(cut.FindAll(".minevo-card")[3].QuerySelectorAll(".minevo-row"));
         Assert.Contains("أمينة بوزيد", cut.FindAll(".minevo-card")[3].TextContent);
     }
 
@@ -88,17 +96,17 @@ public class SupervisorTests
     public async Task Home_CodeChange_NewCodeSignsInOldDoesNot_Logout()
     {
         await using var h = await SignedIn();
-        var cut = h.Ui.Render<Home>();
+        var cut = Loaded<Home>(h);
         cut.WaitForAssertion(() => Assert.Contains("SUP2026", cut.Markup));
-        cut.Find("input[placeholder^='رمز جديد']").Change("karim26");
-        cut.FindAll("button").Single(b => b.TextContent == "حفظ الرمز").Click();
-        cut.WaitForAssertion(() => Assert.Contains("تم تغيير الرمز", cut.Markup));
-        Assert.Contains("KARIM26", cut.Markup);
+        await cut.Find("input[placeholder^='رمز جديد']").ChangeAsync(new() { Value = "karim26" });
+        await cut.FindAll("button").Single(b => b.TextContent == "حفظ الرمز").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Contains("KARIM26", cut.Markup));
+        Assert.Contains("تم تغيير الرمز", cut.Markup);
         Assert.Equal("كريم حداد", (await Client(h).LoginWithCodeAsync("KARIM26")).Me.DisplayName);
         var old = await Assert.ThrowsAsync<HttpRequestException>(() => Client(h).LoginWithCodeAsync("SUP2026"));
         Assert.Equal(System.Net.HttpStatusCode.Unauthorized, old.StatusCode);
 
-        cut.FindAll("button").First(b => b.TextContent == "خروج").Click();
+        await cut.FindAll("button").First(b => b.TextContent == "خروج").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.EndsWith("/login", h.Nav.Uri));
         Assert.Null(await h.Get<ITokenStore>().GetAccessTokenAsync());
     }
@@ -107,9 +115,9 @@ public class SupervisorTests
     public async Task Gate_SearchAsYouType_EachActionShownInStatusStatsAndParentsDay_CameraStopsAtPermission()
     {
         await using var h = await SignedIn();
-        var cut = h.Ui.Render<Gate>();
+        var cut = Loaded<Gate>(h);
         cut.WaitForAssertion(() => Assert.Equal(8, cut.FindAll(".minevo-card").Count));
-        cut.Find("input").Input("أنس");
+        await cut.Find("input").InputAsync(new() { Value = "أنس" });
         cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".minevo-card")));
         Assert.Contains("لم يُسجَّل", cut.Markup);
         var anas = (await h.Api.SearchSupervisorStudentsAsync("أنس")).Single().Id;
@@ -120,9 +128,9 @@ public class SupervisorTests
             ("خروج استثنائي", "خروج استثنائي — أُعلم الولي", "خروج استثنائي"), ("استلام ولي", "تم الاستلام", "خرج"),
         })
         {
-            cut.FindAll(".minevo-actions button").Single(b => b.TextContent == button).Click();
-            cut.WaitForAssertion(() => Assert.Equal($"السنة الثالثة أ · {status}", cut.Find(".minevo-card .minevo-sub").TextContent));
-            Assert.Equal(msg, cut.Find(".minevo-ok").TextContent);
+            await cut.FindAll(".minevo-actions button").Single(b => b.TextContent == button).ClickAsync(new());
+            cut.WaitForAssertion(() => Assert.Equal((msg, $"السنة الثالثة أ · {status}"),
+                (cut.Find(".minevo-ok").TextContent, cut.Find(".minevo-card .minevo-sub").TextContent)));
         }
         var stats = await h.Api.GetSupervisorStatsAsync(Today, Today, null, anas);
         Assert.Equal((1, 0, 0), (stats!.Present, stats.Late, stats.Absent));
@@ -130,15 +138,15 @@ public class SupervisorTests
         var parent = Client(h);
         await parent.LoginAsync("0661234567", "5678");
         var yacine = (await h.Api.SearchSupervisorStudentsAsync("ياسين")).Single().Id;
-        cut.Find("input").Input("ياسين");
-        cut.WaitForAssertion(() => Assert.Contains("ياسين", cut.Markup));
-        cut.FindAll(".minevo-actions button").Single(b => b.TextContent == "خروج استثنائي").Click();
+        await cut.Find("input").InputAsync(new() { Value = "ياسين" });
+        cut.WaitForAssertion(() => Assert.Equal("ياسين مرابط", cut.Find(".minevo-card strong").TextContent));
+        await cut.FindAll(".minevo-actions button").Single(b => b.TextContent == "خروج استثنائي").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("خروج استثنائي — أُعلم الولي", cut.Markup));
         var day = await parent.GetChildDayAsync(yacine, Today);
         Assert.Contains(day.Events, e => e.Title == "خروج استثنائي من المدرسة");
         Assert.Contains(await parent.GetMyNotificationsAsync(), n => n.Title == "خروج استثنائي من المدرسة");
 
-        cut.FindAll("button").Single(b => b.TextContent == "مسح QR").Click();
+        await cut.FindAll("button").Single(b => b.TextContent == "مسح QR").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.Find(".minevo-err").TextContent));
         Assert.Equal("ياسين", cut.Find("input").GetAttribute("value"));
     }
@@ -151,22 +159,22 @@ public class SupervisorTests
         await teacher.LoginWithCodeAsync("TCH2026");
         foreach (var s in (await teacher.GetStudentsAsync()).Take(2)) await teacher.RecordMealAsync(s.Id, "Lunch", "Qr");
 
-        var cut = h.Ui.Render<Field>();
+        var cut = Loaded<Field>(h);
         cut.WaitForAssertion(() => Assert.Equal("2", cut.Find(".minevo-card .minevo-row strong").TextContent));
         Assert.Equal(new[] { "السنة الثالثة أ", "السنة الخامسة أ" }, cut.FindAll("select option").Select(o => o.TextContent));
-        cut.FindAll("input[type=number]")[0].Change("20");
-        cut.FindAll("input[type=number]")[1].Change("2");
-        cut.FindAll("button").Single(b => b.TextContent == "تسجيل الحضور").Click();
+        await cut.FindAll("input[type=number]")[0].ChangeAsync(new() { Value = "20" });
+        await cut.FindAll("input[type=number]")[1].ChangeAsync(new() { Value = "2" });
+        await cut.FindAll("button").Single(b => b.TextContent == "تسجيل الحضور").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("سُجّلت المداومة", cut.Markup));
 
-        cut.Find("input[placeholder='اسم التلميذ']").Change("أمينة");
-        cut.FindAll("button").Single(b => b.TextContent == "بحث").Click();
+        await cut.Find("input[placeholder='اسم التلميذ']").ChangeAsync(new() { Value = "أمينة" });
+        await cut.FindAll("button").Single(b => b.TextContent == "بحث").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("أمينة بوزيد", cut.Markup));
         Assert.Equal(new[] { "يحق له الاستلام", "يحق له الاستلام", "لا يُسلَّم له" }, cut.FindAll(".minevo-badge").Select(b => b.TextContent));
         Assert.Contains("رضا بوزيد", cut.Markup);
-        cut.FindAll("button").Single(b => b.TextContent == "توجيه إلى الإدارة").Click();
+        await cut.FindAll("button").Single(b => b.TextContent == "توجيه إلى الإدارة").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("وُجّه إلى الإدارة", cut.Markup));
-        cut.FindAll("button").Single(b => b.TextContent == "تم استقبال الولي").Click();
+        await cut.FindAll("button").Single(b => b.TextContent == "تم استقبال الولي").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("سُجّل الاستقبال", cut.Markup));
     }
 
@@ -174,16 +182,17 @@ public class SupervisorTests
     public async Task Notes_FindWriteWithFollowUp_ListedAfterSaving()
     {
         await using var h = await SignedIn();
-        var cut = h.Ui.Render<Notes>();
+        var cut = Loaded<Notes>(h);
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-card").Count));
-        cut.Find("input").Change("سارة");
-        cut.FindAll("button").Single(b => b.TextContent == "بحث").Click();
+        await cut.Find("input").ChangeAsync(new() { Value = "سارة" });
+        await cut.FindAll("button").Single(b => b.TextContent == "بحث").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("سارة خليفي", cut.Find(".minevo-card strong").TextContent));
-        cut.Find("select").Change("recess");
-        cut.Find("textarea").Change("دفعت زميلها أثناء اللعب.");
-        cut.Find("input[type=checkbox]").Change(true);
-        cut.FindAll("button").Single(b => b.TextContent == "حفظ").Click();
-        cut.WaitForAssertion(() => Assert.Contains("حُفظت الملاحظة", cut.Markup));
+        await cut.Find("select").ChangeAsync(new() { Value = "recess" });
+        await cut.Find("textarea").ChangeAsync(new() { Value = "دفعت زميلها أثناء اللعب." });
+        await cut.Find("input[type=checkbox]").ChangeAsync(new() { Value = true });
+        await cut.FindAll("button").Single(b => b.TextContent == "حفظ").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".minevo-card").Count));
+        Assert.Contains("حُفظت الملاحظة", cut.Markup);
         var first = cut.FindAll(".minevo-card")[1];
         Assert.Equal("سارة خليفي", first.QuerySelector("strong")!.TextContent);
         Assert.Equal("recess · متابعة", first.QuerySelector(".minevo-sub")!.TextContent);
@@ -194,20 +203,19 @@ public class SupervisorTests
     public async Task Recess_StartRecordIssuesEnd()
     {
         await using var h = await SignedIn("GATE2026");
-        var cut = h.Ui.Render<Recess>();
-        cut.WaitForAssertion(() => Assert.Contains("بدء المراقبة", cut.Markup));
-        cut.FindAll("input")[0].Change("الساحة ب");
-        cut.FindAll("input")[1].Change("120");
-        cut.FindAll("button").Single(b => b.TextContent == "بدء المراقبة").Click();
+        var cut = Loaded<Recess>(h);
+        await cut.FindAll("input")[0].ChangeAsync(new() { Value = "الساحة ب" });
+        await cut.FindAll("input")[1].ChangeAsync(new() { Value = "120" });
+        await cut.FindAll("button").Single(b => b.TextContent == "بدء المراقبة").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("الفسحة الآن: الساحة ب", cut.Markup));
         Assert.Contains("العدد 120", cut.Markup);
-        cut.Find("textarea").Change("سقط عند السلم");
-        cut.FindAll("button").Single(b => b.TextContent == "إصابة").Click();
+        await cut.Find("textarea").ChangeAsync(new() { Value = "سقط عند السلم" });
+        await cut.FindAll("button").Single(b => b.TextContent == "إصابة").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("سقط عند السلم — الساحة ب", cut.Markup));
-        cut.FindAll("button").Single(b => b.TextContent == "سلوك").Click();
+        await cut.FindAll("button").Single(b => b.TextContent == "سلوك").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-row").Count));
         Assert.StartsWith("عاجل", (await h.Api.GetSupervisorTodayAsync())!.Alerts.Single(a => a.Kind == "injury").Title);
-        cut.FindAll("button").Single(b => b.TextContent == "إنهاء المراقبة").Click();
+        await cut.FindAll("button").Single(b => b.TextContent == "إنهاء المراقبة").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("بدء المراقبة", cut.Markup));
         Assert.Null((await h.Api.GetRecessAsync())!.WatchId);
     }
@@ -217,10 +225,10 @@ public class SupervisorTests
     {
         await using var h = await SignedIn();
         h.Nav.NavigateTo("/notifications");
-        var cut = h.Ui.Render<Notifications>();
+        var cut = Loaded<Notifications>(h);
         cut.WaitForAssertion(() => Assert.Contains("تأخر متكرر", cut.Markup));
-        cut.Find(".minevo-card").Click();
-        Assert.Equal("http://localhost/", h.Nav.Uri);
+        await cut.Find(".minevo-card").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Equal("http://localhost/", h.Nav.Uri));
 
         await h.Get<ITokenStore>().ClearAsync();
         h.Ui.Render<Gate>();
