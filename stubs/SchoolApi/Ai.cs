@@ -46,7 +46,7 @@ public static class Ai
                 lines.Add(c?.Example is { } ex ? $"مثال من الدرس: {ex}" : $"راجع مع {name} مثالاً من كراس القسم.");
                 lines.Add($"تمرين مشابه: غيّر الأعداد أو الكلمات في هذا المثال واطلب من {name} أن يحله بالطريقة نفسها، ثم قارنا الخطوات معاً.");
                 break;
-            case ("HintStep", _) or (_, "Hint"):
+            case ("HintStep", not "Final") or (_, "Hint"):
                 var n = Math.Clamp(hint, 1, Math.Max(1, hints.Length));
                 lines.Add(hints.Length == 0 ? "تلميح: ابدأ بقراءة السؤال بصوت عالٍ وحدّد المطلوب." : $"تلميح {n}: {hints[n - 1]}");
                 break;

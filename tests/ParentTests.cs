@@ -1,0 +1,306 @@
+using Bunit;
+using Minevo.Apps.ApiClient;
+using Minevo.Apps.ParentMaui;
+using Minevo.Apps.ParentMaui.Services;
+using Minevo.Apps.SharedUi;
+using SchoolApi;
+using P = Minevo.Apps.ParentMaui.Components.Pages;
+
+namespace Minevo.Tests;
+
+/// <summary>The Parent app's pages through its own MauiProgram services against the SchoolApi stand-in.</summary>
+public class ParentTests
+{
+    static ParentTests() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10); // two busy cores
+
+    static readonly Guid Amina = State.Key("s1"), Youssef = State.Key("s5"), Yacine = State.Key("s2");
+
+    /// <summary>محمد بوزيد signed in, with <paramref name="child"/> picked.</summary>
+    static async Task<AppHarness> Parent(Guid? child = null, string phone = "0550123456", string password = "1234")
+    {
+        var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
+        await h.Api.LoginAsync(phone, password);
+        if (child is { } id) h.Get<SelectedChildContext>().Select((await h.Api.GetStudentsAsync()).Single(s => s.Id == id));
+        return h;
+    }
+
+    static async Task<MinevoApiClient> Staff(AppHarness h, string code)
+    {
+        var api = new MinevoApiClient(new HttpClient { BaseAddress = new Uri(h.ApiBase) }, new MemoryTokenStore());
+        await api.LoginWithCodeAsync(code);
+        return api;
+    }
+
+    static string Printed(Action<StringWriter> run)
+    {
+        var old = Console.Out; var w = new StringWriter();
+        Console.SetOut(w);
+        try { run(w); } finally { Console.SetOut(old); }
+        return w.ToString();
+    }
+
+    [Fact]
+    public async Task Login_WrongPasswordFriendly_RightSavesTokenAndApiBase()
+    {
+        await using var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
+        var cut = h.Ui.Render<P.Login>();
+        cut.FindAll("input")[0].Change(" 0550123456 ");
+        cut.FindAll("input")[1].Change("0000");
+        cut.Find("button").Click();
+        cut.WaitForAssertion(() => Assert.Equal("الرمز أو كلمة المرور غير صحيحة", cut.Find(".minevo-err").TextContent));
+        cut.FindAll("input")[1].Change("1234");
+        cut.Find("button").Click();
+        cut.WaitForAssertion(() => Assert.EndsWith("/select-child", h.Nav.Uri));
+        Assert.False(string.IsNullOrEmpty(await h.Get<ITokenStore>().GetAccessTokenAsync()));
+        Assert.Equal(h.ApiBase, Preferences.Default.Get("api_base", ""));
+    }
+
+    [Fact]
+    public async Task SelectChild_TwoCardsPick_OneChildForwards_LogoutClears()
+    {
+        await using var h = await Parent();
+        var child = h.Get<SelectedChildContext>();
+        var cut = h.Ui.Render<P.SelectChild>();
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-child-card").Count));
+        cut.FindAll(".minevo-child-card").Single(c => c.TextContent.Contains("يوسف")).Click();
+        Assert.Equal(Youssef, child.ChildId);
+        Assert.Equal("http://localhost/", h.Nav.Uri);
+
+        cut.FindAll("button").Single(b => b.TextContent == "خروج").Click();
+        cut.WaitForAssertion(() => Assert.EndsWith("/login", h.Nav.Uri));
+        Assert.Null(await h.Get<ITokenStore>().GetAccessTokenAsync());
+        Assert.False(child.HasChild);
+
+        await h.Api.LoginAsync("0661234567", "5678"); // ليلى مرابط: one child, no choice to make
+        h.Ui.Render<P.SelectChild>().WaitForAssertion(() => Assert.Equal(("http://localhost/", Yacine), (h.Nav.Uri, child.ChildId)));
+    }
+
+    [Fact]
+    public async Task Home_ShowsTheDay_PresenceInThenLeftThenNotIn()
+    {
+        await using var h = await Parent(Amina);
+        var cut = h.Ui.Render<P.Home>();
+        cut.WaitForAssertion(() => Assert.Contains("أمينة بوزيد موجود في المدرسة", cut.Markup));
+        Assert.Contains("دخل القسم 07:50", cut.Markup);
+        var today = (await h.Api.GetChildScheduleAsync(Amina))!.Slots.Count(s => s.DayOfWeek == (int)DateTime.Today.DayOfWeek);
+        Assert.Equal([$"{today}", "2", "1"], cut.FindAll(".minevo-glance b").Select(b => b.TextContent));
+        Assert.Equal(today, cut.FindAll(".minevo-timeline .row").Count);
+        Assert.Equal((await h.Api.GetChildDayProgressAsync(Amina))!.Periods.Count, cut.FindAll(".period-step").Count);
+        Assert.Contains("تمارين الجمع بالاحتفاظ", cut.Find(".minevo-card p[style]").TextContent); // due tomorrow, before the one due in 3 days
+        Assert.Equal("8", cut.Find(".minevo-bell .n").TextContent);
+
+        await (await Staff(h, "SUP2026")).SupervisorGateAsync(Amina, "exit");
+        cut = h.Ui.Render<P.Home>();
+        cut.WaitForAssertion(() => Assert.Contains("أمينة بوزيد غادر المدرسة", cut.Markup));
+        Assert.Contains("warn", cut.Find(".minevo-status").ClassList);
+
+        await Parent_SwitchTo(h, "0661234567", "5678", Yacine);
+        cut = h.Ui.Render<P.Home>();
+        cut.WaitForAssertion(() => Assert.Contains("لم يتم تسجيل حضور ياسين مرابط اليوم", cut.Markup));
+        Assert.Contains("danger", cut.Find(".minevo-status").ClassList);
+    }
+
+    static async Task Parent_SwitchTo(AppHarness h, string phone, string password, Guid child)
+    {
+        await h.Api.LoginAsync(phone, password);
+        h.Get<SelectedChildContext>().Select((await h.Api.GetStudentsAsync()).Single(s => s.Id == child));
+    }
+
+    [Fact]
+    public async Task ChildDayPages_Presence_Profile_Activities_Homework_More()
+    {
+        await using var h = await Parent(Amina);
+        var presence = h.Ui.Render<P.Presence>();
+        presence.WaitForAssertion(() => Assert.Contains("حاضر", presence.Find(".minevo-status").TextContent));
+        Assert.Equal(["دخول القسم", "نشاط: ورشة الرسم"], presence.FindAll(".row strong").SkipLast(1).Select(s => s.TextContent));
+        presence.FindAll("button").Single(b => b.TextContent == "عرض سجل الحضور").Click();
+        Assert.EndsWith("/profile", h.Nav.Uri);
+
+        var profile = h.Ui.Render<P.Profile>();
+        profile.WaitForAssertion(() => Assert.Contains("أمينة", profile.Find(".sf-head").TextContent));
+
+        var acts = h.Ui.Render<P.Activities>();
+        acts.WaitForAssertion(() => Assert.Contains("رسمت أمينة فصل الخريف", acts.Markup));
+        Assert.DoesNotContain("دخول القسم", acts.Markup);
+
+        var hw = h.Ui.Render<P.Homework>();
+        hw.WaitForAssertion(() => Assert.Equal(2, hw.FindAll(".minevo-badge").Count));
+        Assert.Contains("مراجعة جدول الضرب في 4", hw.Markup);
+        hw.FindAll("button").First(b => b.TextContent == "ساعدني").Click();
+        Assert.EndsWith("/assistant", h.Nav.Uri);
+
+        var more = h.Ui.Render<P.More>();
+        more.FindAll(".minevo-card")[0].Click();
+        Assert.EndsWith("/appointments", h.Nav.Uri);
+        more.FindAll(".minevo-card")[1].Click();
+        Assert.EndsWith("/profile", h.Nav.Uri);
+        more.Find("button").Click();
+        more.WaitForAssertion(() => Assert.EndsWith("/login", h.Nav.Uri));
+        Assert.Null(await h.Get<ITokenStore>().GetAccessTokenAsync());
+        Assert.False(h.Get<SelectedChildContext>().HasChild);
+    }
+
+    [Fact]
+    public async Task Schedule_SplitsWeeksAB_CycleSlotsOnlyInTheirWeek()
+    {
+        await using var h = await Parent(Amina);
+        var cut = h.Ui.Render<P.Schedule>();
+        cut.WaitForAssertion(() => Assert.Equal(["الأسبوع أ", "الأسبوع ب"], cut.FindAll(".minevo-card h2").Select(x => x.TextContent)));
+        var wed = cut.FindAll("table").Select(t => t.QuerySelectorAll("td")[3].TextContent).ToList(); // Wednesday: science in A, islamic in B at 13:30
+        Assert.Contains("تربية علمية", wed[0]); Assert.DoesNotContain("تربية إسلامية", wed[0]);
+        Assert.Contains("تربية إسلامية", wed[1]); Assert.DoesNotContain("تربية علمية", wed[1]);
+        Assert.All(cut.FindAll("table"), t => Assert.Contains("رياضيات08:00–09:00", t.QuerySelectorAll("td")[0].TextContent));
+    }
+
+    [Fact]
+    public async Task Academics_MarksMonthShiftAndPdfReport()
+    {
+        await using var h = await Parent(Amina);
+        var cut = h.Ui.Render<P.Academics>();
+        cut.WaitForAssertion(() => Assert.Contains("السنة الثالثة أ", cut.Find(".acad-hero").TextContent));
+        Assert.Contains("المشاركة", cut.Markup);
+        var head = cut.Find(".att-head").TextContent;
+        cut.FindAll(".att-head button")[0].Click();
+        cut.WaitForAssertion(() => Assert.NotEqual(head, cut.Find(".att-head").TextContent));
+        cut.FindAll("button").Single(b => b.TextContent == "تقرير PDF").Click();
+        cut.WaitForAssertion(() => Assert.Contains("ملخص التلميذ(ة) أمينة بوزيد",
+            h.Ui.JSInterop.VerifyInvoke("minevoPrintHtml").Arguments[0] as string));
+    }
+
+    [Fact]
+    public async Task Library_SubjectsKindsAndPdfInViewer()
+    {
+        await using var h = await Parent(Amina);
+        var cut = h.Ui.Render<P.Library>();
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".subject-card")));
+        cut.FindAll(".subject-card").Single(c => c.TextContent.Contains("رياضيات")).Click();
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".lesson-card")));
+        var all = cut.FindAll(".lesson-card").Count;
+        cut.FindAll(".minevo-chip").Single(c => c.TextContent == "تمارين").Click();
+        cut.WaitForAssertion(() => Assert.All(cut.FindAll(".lesson-card .hint").Where(p => p.TextContent.Contains('·')), p => Assert.Contains("تمرين", p.TextContent)));
+        Assert.True(cut.FindAll(".lesson-card").Count < all);
+        cut.FindAll(".minevo-chip")[0].Click();
+        cut.WaitForAssertion(() => Assert.Equal(all, cut.FindAll(".lesson-card").Count));
+        cut.FindAll("button").First(b => b.TextContent == "اقرأ PDF").Click();
+        cut.WaitForAssertion(() => h.Ui.JSInterop.VerifyInvoke("MinevoMediaViewer.open"));
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(MediaViewerJs.LastBytes!, 0, 4));
+    }
+
+    [Fact]
+    public async Task Seating_NamesOnlyTheOwnChild()
+    {
+        await using var h = await Parent(Amina);
+        var cut = h.Ui.Render<P.Seating>();
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".seat-banner")));
+        Assert.Contains("أمينة", cut.Markup);
+        Assert.DoesNotContain("ياسين", cut.Markup);
+        Assert.DoesNotContain("سارة", cut.Markup);
+    }
+
+    [Fact]
+    public async Task Appointments_RequestPendingThenTeachersAnswer()
+    {
+        await using var h = await Parent(Amina);
+        var cut = h.Ui.Render<P.Appointments>();
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-row").Count));
+        cut.Find("textarea").Change("متابعة الإملاء");
+        cut.FindAll("button").Single(b => b.TextContent == "إرسال الطلب").Click();
+        cut.WaitForAssertion(() => Assert.Contains("أُرسل طلب الموعد", cut.Markup));
+        Assert.Contains("قيد الانتظار", cut.FindAll(".minevo-row").Single(r => r.TextContent.Contains("متابعة الإملاء")).TextContent);
+
+        var teacher = await Staff(h, "TCH2026");
+        var m = (await teacher.GetMeetingsAsync()).Single(x => x.Note == "متابعة الإملاء");
+        await teacher.RespondMeetingAsync(m.Id, "Declined", "نقترح يوماً آخر");
+        cut = h.Ui.Render<P.Appointments>();
+        cut.WaitForAssertion(() => Assert.Contains("معتذَر", cut.FindAll(".minevo-row").Single(r => r.TextContent.Contains("متابعة الإملاء")).TextContent));
+    }
+
+    [Fact]
+    public async Task Chat_InboxThreadSendAndTeachersReply()
+    {
+        await using var h = await Parent(Amina);
+        var inbox = h.Ui.Render<P.Chat>();
+        inbox.WaitForAssertion(() => Assert.Equal(2, inbox.FindAll(".minevo-list .row").Count));
+        inbox.FindAll("button").Single(b => b.TextContent.StartsWith("مراسلة الإدارة")).Click();
+        inbox.WaitForAssertion(() => Assert.EndsWith($"/chat/{Amina}", h.Nav.Uri)); // the bell may still be loading
+
+        var cut = h.Ui.Render<P.ChatThread>(p => p.Add(x => x.Id, Amina));
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".bubble").Count));
+        cut.Find("textarea").Change("هل يمكن تغيير مكان جلوسها؟");
+        cut.FindAll("button").Single(b => b.TextContent == "إرسال").Click();
+        cut.WaitForAssertion(() => Assert.Contains("هل يمكن تغيير مكان جلوسها؟", cut.FindAll(".bubble.me")[^1].TextContent));
+
+        var teacher = await Staff(h, "TCH2026");
+        Assert.Contains(await teacher.GetMyNotificationsAsync(), n => n.Body.Contains("هل يمكن تغيير مكان جلوسها؟"));
+        await teacher.SendNotebookAsync(Amina, "مراسلة", "نعم، سأنقلها إلى الصف الأول.");
+        cut = h.Ui.Render<P.ChatThread>(p => p.Add(x => x.Id, Amina));
+        cut.WaitForAssertion(() => Assert.Contains("سأنقلها", cut.FindAll(".bubble.them")[^1].TextContent));
+    }
+
+    [Fact]
+    public async Task Assistant_CatalogExplainHintsFinal_ReadAloud()
+    {
+        await using var h = await Parent(Amina);
+        var cut = h.Ui.Render<P.FamilyAssistant>();
+        cut.WaitForAssertion(() => Assert.Contains("رياضيات", cut.Find("select").TextContent));
+        cut.Find("select").Change("رياضيات");
+        cut.FindAll("select")[1].Change("الجمع بالاحتفاظ");
+        var spoken = Printed(_ => Ask(cut, "اشرح لي الدرس", "الفكرة: عشر آحاد تصنع عشرة واحدة")); // read aloud at once (auto-read on)
+        Assert.StartsWith("[speak ar] درس «الجمع بالاحتفاظ»", spoken);
+        Assert.Equal(spoken, Printed(_ => Ask(cut, "اقرأ لي بصوت عالٍ", "الفكرة")));
+        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 1: ابدأ دائماً من الآحاد");
+        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 2: لا تنسَ العدد المحتفَظ به");
+        Ask(cut, "أعطني مثالاً", "مثال من الدرس: 47 + 38");
+        cut.Find("input[type=checkbox]").Change(true);
+        Ask(cut, "إظهار الحل النهائي", "الحل والشرح: نجمع الآحاد أولاً");
+    }
+
+    /// <summary>Clicks a button and waits until the answer holds <paramref name="expect"/> and the buttons are free again.</summary>
+    static void Ask(IRenderedComponent<P.FamilyAssistant> cut, string button, string expect)
+    {
+        cut.FindAll("button").Single(b => b.TextContent == button).Click();
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains(expect, cut.Find(".fa-answer").TextContent);
+            Assert.Equal("اقرأ لي بصوت عالٍ", cut.Find(".minevo-speak-bar button:not([disabled])").TextContent);
+        });
+    }
+
+    [Fact]
+    public async Task Notifications_RouteByKind_OtherChildSwitchesChild()
+    {
+        await using var h = await Parent(Amina);
+        var child = h.Get<SelectedChildContext>();
+        var cut = h.Ui.Render<P.Notifications>();
+        cut.WaitForAssertion(() => Assert.Equal(8, cut.FindAll("button.minevo-card").Count));
+        void Open(string title, string path)
+        {
+            cut.FindAll("button.minevo-card").Single(b => b.QuerySelector("strong")!.TextContent == title).Click();
+            cut.WaitForAssertion(() => Assert.Equal(path, new Uri(h.Nav.Uri).AbsolutePath));
+        }
+        Open("واجب جديد: تمارين الجمع بالاحتفاظ", "/homework");
+        Open("رسالة من المعلم", $"/chat/{Amina}");
+        Open("دخول المدرسة", "/presence");
+        Open("بداية حصة الرياضيات", "/");
+        Open("زيارة طبية", "/presence");
+        Assert.Equal(Amina, child.ChildId);
+        Open("تم قبول موعدكم", "/appointments"); // about يوسف: the selected child switches first
+        Assert.Equal(Youssef, child.ChildId);
+        Assert.Equal("يوسف بوزيد", child.DisplayName);
+        Open("غياب المعلم", "/schedule");
+        Open("غياب", "/presence");
+    }
+
+    [Fact]
+    public async Task Speech_DropsMarkdownAndEmoji_CutsAt1800()
+    {
+        await using var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
+        var speech = h.Get<ISpeechService>();
+        var said = Printed(_ => speech.SpeakAsync("## **الجمع** 😀 [مثال](x) `47+38`\n⚠\uFE0F انتبه ✏\uFE0F").Wait());
+        Assert.Equal("[speak ar] الجمع مثال x 47+38 تنبيه: انتبه", said.Trim());
+        said = Printed(_ => speech.SpeakAsync(new string('ب', 2000)).Wait());
+        Assert.Equal(1800, said.Trim().Length - "[speak ar] ".Length);
+        Assert.Empty(Printed(_ => speech.SpeakAsync("** 😀 **").Wait()));
+        Assert.False(speech.IsSpeaking);
+    }
+}
