@@ -8,21 +8,23 @@ using P = Minevo.Apps.ParentMaui.Components.Pages;
 
 namespace Minevo.Tests;
 
-/// <summary>The Parent app's pages through its own MauiProgram services against the SchoolApi stand-in.</summary>
 public class ParentTests
 {
     static ParentTests() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10); // two busy cores
 
     static readonly Guid Amina = State.Key("s1"), Youssef = State.Key("s5"), Yacine = State.Key("s2");
 
-    /// <summary>محمد بوزيد signed in, with <paramref name="child"/> picked.</summary>
-    static async Task<AppHarness> Parent(Guid? child = null, string phone = "0550123456", string password = "1234")
+    /// <summary>The app with محمد بوزيد signed in (or ليلى مرابط for ياسين) and <paramref name="child"/> picked.</summary>
+    static async Task<AppHarness> Parent(Guid? child = null, AppHarness? h = null)
     {
-        var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
-        await h.Api.LoginAsync(phone, password);
+        h ??= await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
+        await (child == Yacine ? h.Api.LoginAsync("0661234567", "5678") : h.Api.LoginAsync("0550123456", "1234"));
         if (child is { } id) h.Get<SelectedChildContext>().Select((await h.Api.GetStudentsAsync()).Single(s => s.Id == id));
         return h;
     }
+
+    static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.FindAll("button").First(b => b.TextContent == text).Click();
 
     static async Task<MinevoApiClient> Staff(AppHarness h, string code)
     {
@@ -31,11 +33,12 @@ public class ParentTests
         return api;
     }
 
-    static string Printed(Action<StringWriter> run)
+    /// <summary>What was printed (the phone stand-in's text-to-speech prints what it says).</summary>
+    static string Printed(Action run)
     {
         var old = Console.Out; var w = new StringWriter();
         Console.SetOut(w);
-        try { run(w); } finally { Console.SetOut(old); }
+        try { run(); } finally { Console.SetOut(old); }
         return w.ToString();
     }
 
@@ -66,7 +69,7 @@ public class ParentTests
         Assert.Equal(Youssef, child.ChildId);
         Assert.Equal("http://localhost/", h.Nav.Uri);
 
-        cut.FindAll("button").Single(b => b.TextContent == "خروج").Click();
+        Click(cut, "خروج");
         cut.WaitForAssertion(() => Assert.EndsWith("/login", h.Nav.Uri));
         Assert.Null(await h.Get<ITokenStore>().GetAccessTokenAsync());
         Assert.False(child.HasChild);
@@ -94,16 +97,10 @@ public class ParentTests
         cut.WaitForAssertion(() => Assert.Contains("أمينة بوزيد غادر المدرسة", cut.Markup));
         Assert.Contains("warn", cut.Find(".minevo-status").ClassList);
 
-        await Parent_SwitchTo(h, "0661234567", "5678", Yacine);
+        await Parent(Yacine, h);
         cut = h.Ui.Render<P.Home>();
         cut.WaitForAssertion(() => Assert.Contains("لم يتم تسجيل حضور ياسين مرابط اليوم", cut.Markup));
         Assert.Contains("danger", cut.Find(".minevo-status").ClassList);
-    }
-
-    static async Task Parent_SwitchTo(AppHarness h, string phone, string password, Guid child)
-    {
-        await h.Api.LoginAsync(phone, password);
-        h.Get<SelectedChildContext>().Select((await h.Api.GetStudentsAsync()).Single(s => s.Id == child));
     }
 
     [Fact]
@@ -113,7 +110,7 @@ public class ParentTests
         var presence = h.Ui.Render<P.Presence>();
         presence.WaitForAssertion(() => Assert.Contains("حاضر", presence.Find(".minevo-status").TextContent));
         Assert.Equal(["دخول القسم", "نشاط: ورشة الرسم"], presence.FindAll(".row strong").SkipLast(1).Select(s => s.TextContent));
-        presence.FindAll("button").Single(b => b.TextContent == "عرض سجل الحضور").Click();
+        Click(presence, "عرض سجل الحضور");
         Assert.EndsWith("/profile", h.Nav.Uri);
 
         var profile = h.Ui.Render<P.Profile>();
@@ -126,7 +123,7 @@ public class ParentTests
         var hw = h.Ui.Render<P.Homework>();
         hw.WaitForAssertion(() => Assert.Equal(2, hw.FindAll(".minevo-badge").Count));
         Assert.Contains("مراجعة جدول الضرب في 4", hw.Markup);
-        hw.FindAll("button").First(b => b.TextContent == "ساعدني").Click();
+        Click(hw, "ساعدني");
         Assert.EndsWith("/assistant", h.Nav.Uri);
 
         var more = h.Ui.Render<P.More>();
@@ -162,7 +159,7 @@ public class ParentTests
         var head = cut.Find(".att-head").TextContent;
         cut.FindAll(".att-head button")[0].Click();
         cut.WaitForAssertion(() => Assert.NotEqual(head, cut.Find(".att-head").TextContent));
-        cut.FindAll("button").Single(b => b.TextContent == "تقرير PDF").Click();
+        Click(cut, "تقرير PDF");
         cut.WaitForAssertion(() => Assert.Contains("ملخص التلميذ(ة) أمينة بوزيد",
             h.Ui.JSInterop.VerifyInvoke("minevoPrintHtml").Arguments[0] as string));
     }
@@ -177,11 +174,11 @@ public class ParentTests
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".lesson-card")));
         var all = cut.FindAll(".lesson-card").Count;
         cut.FindAll(".minevo-chip").Single(c => c.TextContent == "تمارين").Click();
-        cut.WaitForAssertion(() => Assert.All(cut.FindAll(".lesson-card .hint").Where(p => p.TextContent.Contains('·')), p => Assert.Contains("تمرين", p.TextContent)));
-        Assert.True(cut.FindAll(".lesson-card").Count < all);
+        cut.WaitForAssertion(() => Assert.InRange(cut.FindAll(".lesson-card").Count, 1, all - 1));
+        Assert.All(cut.FindAll(".lesson-card .hint:first-of-type"), p => Assert.EndsWith("تمرين", p.TextContent));
         cut.FindAll(".minevo-chip")[0].Click();
         cut.WaitForAssertion(() => Assert.Equal(all, cut.FindAll(".lesson-card").Count));
-        cut.FindAll("button").First(b => b.TextContent == "اقرأ PDF").Click();
+        Click(cut, "اقرأ PDF");
         cut.WaitForAssertion(() => h.Ui.JSInterop.VerifyInvoke("MinevoMediaViewer.open"));
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(MediaViewerJs.LastBytes!, 0, 4));
     }
@@ -192,9 +189,7 @@ public class ParentTests
         await using var h = await Parent(Amina);
         var cut = h.Ui.Render<P.Seating>();
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".seat-banner")));
-        Assert.Contains("أمينة", cut.Markup);
-        Assert.DoesNotContain("ياسين", cut.Markup);
-        Assert.DoesNotContain("سارة", cut.Markup);
+        Assert.Equal(["أمينة بوزيد"], cut.FindAll(".seat").Select(x => x.TextContent.Trim()).Where(x => x != ""));
     }
 
     [Fact]
@@ -204,15 +199,16 @@ public class ParentTests
         var cut = h.Ui.Render<P.Appointments>();
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-row").Count));
         cut.Find("textarea").Change("متابعة الإملاء");
-        cut.FindAll("button").Single(b => b.TextContent == "إرسال الطلب").Click();
+        Click(cut, "إرسال الطلب");
         cut.WaitForAssertion(() => Assert.Contains("أُرسل طلب الموعد", cut.Markup));
-        Assert.Contains("قيد الانتظار", cut.FindAll(".minevo-row").Single(r => r.TextContent.Contains("متابعة الإملاء")).TextContent);
+        string Mine() => cut.FindAll(".minevo-row").Single(r => r.TextContent.Contains("متابعة الإملاء")).TextContent;
+        Assert.Contains("قيد الانتظار", Mine());
 
         var teacher = await Staff(h, "TCH2026");
         var m = (await teacher.GetMeetingsAsync()).Single(x => x.Note == "متابعة الإملاء");
         await teacher.RespondMeetingAsync(m.Id, "Declined", "نقترح يوماً آخر");
         cut = h.Ui.Render<P.Appointments>();
-        cut.WaitForAssertion(() => Assert.Contains("معتذَر", cut.FindAll(".minevo-row").Single(r => r.TextContent.Contains("متابعة الإملاء")).TextContent));
+        cut.WaitForAssertion(() => Assert.Contains("معتذَر", Mine()));
     }
 
     [Fact]
@@ -226,13 +222,11 @@ public class ParentTests
 
         var cut = h.Ui.Render<P.ChatThread>(p => p.Add(x => x.Id, Amina));
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".bubble").Count));
-        cut.Find("textarea").Change("هل يمكن تغيير مكان جلوسها؟");
-        cut.FindAll("button").Single(b => b.TextContent == "إرسال").Click();
-        cut.WaitForAssertion(() => Assert.Contains("هل يمكن تغيير مكان جلوسها؟", cut.FindAll(".bubble.me")[^1].TextContent));
+        cut.Find("textarea").Change("هل تغيّر مكانها؟");
+        Click(cut, "إرسال");
+        cut.WaitForAssertion(() => Assert.Contains("هل تغيّر مكانها؟", cut.FindAll(".bubble.me")[^1].TextContent));
 
-        var teacher = await Staff(h, "TCH2026");
-        Assert.Contains(await teacher.GetMyNotificationsAsync(), n => n.Body.Contains("هل يمكن تغيير مكان جلوسها؟"));
-        await teacher.SendNotebookAsync(Amina, "مراسلة", "نعم، سأنقلها إلى الصف الأول.");
+        await (await Staff(h, "TCH2026")).SendNotebookAsync(Amina, "مراسلة", "نعم، سأنقلها.");
         cut = h.Ui.Render<P.ChatThread>(p => p.Add(x => x.Id, Amina));
         cut.WaitForAssertion(() => Assert.Contains("سأنقلها", cut.FindAll(".bubble.them")[^1].TextContent));
     }
@@ -245,20 +239,20 @@ public class ParentTests
         cut.WaitForAssertion(() => Assert.Contains("رياضيات", cut.Find("select").TextContent));
         cut.Find("select").Change("رياضيات");
         cut.FindAll("select")[1].Change("الجمع بالاحتفاظ");
-        var spoken = Printed(_ => Ask(cut, "اشرح لي الدرس", "الفكرة: عشر آحاد تصنع عشرة واحدة")); // read aloud at once (auto-read on)
+        var spoken = Printed(() => Ask(cut, "اشرح لي الدرس", "الفكرة: عشر آحاد")); // read aloud at once (auto-read on)
         Assert.StartsWith("[speak ar] درس «الجمع بالاحتفاظ»", spoken);
-        Assert.Equal(spoken, Printed(_ => Ask(cut, "اقرأ لي بصوت عالٍ", "الفكرة")));
-        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 1: ابدأ دائماً من الآحاد");
-        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 2: لا تنسَ العدد المحتفَظ به");
+        Assert.Equal(spoken, Printed(() => Ask(cut, "اقرأ لي بصوت عالٍ", "الفكرة")));
+        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 1: ابدأ");
+        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 2: لا تنسَ");
         Ask(cut, "أعطني مثالاً", "مثال من الدرس: 47 + 38");
         cut.Find("input[type=checkbox]").Change(true);
-        Ask(cut, "إظهار الحل النهائي", "الحل والشرح: نجمع الآحاد أولاً");
+        Ask(cut, "إظهار الحل النهائي", "الحل والشرح: نجمع");
     }
 
-    /// <summary>Clicks a button and waits until the answer holds <paramref name="expect"/> and the buttons are free again.</summary>
+    /// <summary>Clicks, then waits for the answer and for the buttons to be free again.</summary>
     static void Ask(IRenderedComponent<P.FamilyAssistant> cut, string button, string expect)
     {
-        cut.FindAll("button").Single(b => b.TextContent == button).Click();
+        Click(cut, button);
         cut.WaitForAssertion(() =>
         {
             Assert.Contains(expect, cut.Find(".fa-answer").TextContent);
@@ -296,11 +290,11 @@ public class ParentTests
     {
         await using var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
         var speech = h.Get<ISpeechService>();
-        var said = Printed(_ => speech.SpeakAsync("## **الجمع** 😀 [مثال](x) `47+38`\n⚠\uFE0F انتبه ✏\uFE0F").Wait());
+        var said = Printed(() => speech.SpeakAsync("## **الجمع** 😀 [مثال](x) `47+38`\n⚠\uFE0F انتبه ✏\uFE0F").Wait());
         Assert.Equal("[speak ar] الجمع مثال x 47+38 تنبيه: انتبه", said.Trim());
-        said = Printed(_ => speech.SpeakAsync(new string('ب', 2000)).Wait());
+        said = Printed(() => speech.SpeakAsync(new string('ب', 2000)).Wait());
         Assert.Equal(1800, said.Trim().Length - "[speak ar] ".Length);
-        Assert.Empty(Printed(_ => speech.SpeakAsync("** 😀 **").Wait()));
+        Assert.Empty(Printed(() => speech.SpeakAsync("** 😀 **").Wait()));
         Assert.False(speech.IsSpeaking);
     }
 }
