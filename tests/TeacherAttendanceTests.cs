@@ -12,7 +12,7 @@ namespace Minevo.Tests;
 /// <summary>Teacher app, attendance and people: each page through the app's own services against the SchoolApi stand-in.</summary>
 public sealed class TeacherAttendanceTests
 {
-    // TCH2026 teaches السنة الثالثة أ: أمينة (STU-3001, father 0550123456), ياسين (mother 0661234567), سارة, أنس.
+    // TCH2026 teaches السنة الثالثة أ: أمينة (father 0550123456; arrived this morning), ياسين (STU-3002, mother 0661234567), سارة, أنس.
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);   // a busy 2-core machine
 
     private static async Task<(AppHarness h, Dictionary<string, Guid> pupil)> Teacher()
@@ -52,15 +52,15 @@ public sealed class TeacherAttendanceTests
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".minevo-row").Count), Wait);
         string[] Stats() => cut.FindAll(".minevo-stats .s").Select(s => s.TextContent).ToArray();
         Assert.Equal("متأخر", Pill(cut, "ياسين").TextContent);
-        Assert.Equal(["1حاضر", "0غائب", "1متأخر"], Stats());
+        Assert.Equal(["2حاضر", "0غائب", "1متأخر"], Stats());   // أمينة arrived this morning
 
-        Act(cut, () => Pill(cut, "أمينة").Click());
-        cut.WaitForAssertion(() => Assert.Equal("حاضر", Pill(cut, "أمينة").TextContent), Wait);
-        Assert.Equal(["2حاضر", "0غائب", "1متأخر"], Stats());
+        Act(cut, () => Pill(cut, "سارة").Click());
+        cut.WaitForAssertion(() => Assert.Equal("حاضر", Pill(cut, "سارة").TextContent), Wait);
+        Assert.Equal(["3حاضر", "0غائب", "1متأخر"], Stats());
         Act(cut, () => Pill(cut, "ياسين").Click());   // Late flips to absent as Present does
         cut.WaitForAssertion(() => Assert.Equal("غائب", Pill(cut, "ياسين").TextContent), Wait);
-        Assert.Equal(["1حاضر", "1غائب", "0متأخر"], Stats());
-        Assert.Equal("Present", await Today(h, p["أمينة"]));
+        Assert.Equal(["2حاضر", "1غائب", "0متأخر"], Stats());
+        Assert.Equal("Present", await Today(h, p["سارة"]));
         Assert.Equal("Absent", await Today(h, p["ياسين"]));
         Act(cut, () => Pill(cut, "ياسين").Click());   // and Absent back to a check-in
         cut.WaitForAssertion(() => Assert.Equal("حاضر", Pill(cut, "ياسين").TextContent), Wait);
@@ -129,19 +129,19 @@ public sealed class TeacherAttendanceTests
         Assert.Contains("ولي: محمد بوزيد", cut.Markup);
         Assert.Equal((3, "السنة الثالثة أ"), (ctx.GradeLevel, ctx.ClassName));
 
-        Open("stu-3001");
-        cut.WaitForAssertion(() => Assert.Contains("تم التعرف على أمينة", cut.Find(".minevo-ok").TextContent), Wait);
+        Open("stu-3002");
+        cut.WaitForAssertion(() => Assert.Contains("تم التعرف على ياسين", cut.Find(".minevo-ok").TextContent), Wait);
         foreach (var (b, ok) in new[] { ("حاضر", "حاضر"), ("متأخر", "متأخر"), ("خرج من القسم", "خرج"), ("الحمام", "الحمام"), ("المطعم", "المطعم"), ("طبيب", "طبية") })
         {
             Tap(cut, b);
             cut.WaitForAssertion(() => Assert.Contains(ok, cut.Find(".minevo-ok").TextContent), Wait);
         }
-        var day = await h.Api.GetChildDayAsync(p["أمينة"], DateOnly.FromDateTime(DateTime.Today));
+        var day = await h.Api.GetChildDayAsync(p["ياسين"], DateOnly.FromDateTime(DateTime.Today));
         Assert.Equal(["Entered", "Exited", "Bathroom", "Meal", "Note"], day.Events.Select(e => e.Type));
-        Assert.Equal("Late", await Today(h, p["أمينة"]));
+        Assert.Equal("Late", await Today(h, p["ياسين"]));
         Tap(cut, "غائب");
-        cut.WaitForAssertion(() => Assert.Contains("أمينة بوزيد — غائب", cut.Find(".minevo-ok").TextContent), Wait);
-        Assert.Equal("Absent", await Today(h, p["أمينة"]));
+        cut.WaitForAssertion(() => Assert.Contains("ياسين مرابط — غائب", cut.Find(".minevo-ok").TextContent), Wait);
+        Assert.Equal("Absent", await Today(h, p["ياسين"]));
 
         Tap(cut, "تحديد الكل");
         Tap(cut, "حاضر للمحددين");
