@@ -14,8 +14,10 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages;
 
 /// <summary>مكتبة الدروس: مستوى → مادة → نوع → ملفات، مع البحث والإرسال للقسم أو لولي التلميذ.</summary>
 [Route("/library")]
+[Route("/classes/lesson")]
 public class Library : ComponentBase
 {
+    [SupplyParameterFromQuery(Name = "subject")] public string? Subject { get; set; }
     [Inject] private IJSRuntime Js { get; set; } = default!;
     [Inject] private NavigationManager Nav { get; set; } = default!;
     [Inject] private SelectedClassContext ClassCtx { get; set; } = default!;
@@ -374,6 +376,7 @@ public class Library : ComponentBase
         // EffectiveGradeLevel to limit the grades shown.
         ClassCtx.Load();
         await LoadTree();
+        if (!string.IsNullOrWhiteSpace(Subject)) { _query = Subject; await RunSearch(); }
     }
 
     private async Task LoadTree()
