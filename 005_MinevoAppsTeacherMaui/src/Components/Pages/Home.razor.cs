@@ -104,7 +104,7 @@ public class Home : ComponentBase
         builder.AddMarkupContent(38, "<h2>الحصة الحالية</h2>");
         if (_current == null)
         {
-            builder.AddMarkupContent(39, "<p class=\"hint\">لا حصة جارية الآن — راجع جدولك في «حصصي»</p>");
+            builder.AddMarkupContent(39, "<p class=\"hint\">لا حصة جارية الآن — راجع جدولك في «<a href=\"/classes\">حصصي</a>»</p>");
         }
         else
         {
