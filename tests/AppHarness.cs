@@ -13,6 +13,9 @@ namespace Minevo.Tests;
 /// </summary>
 public sealed class AppHarness : IAsyncDisposable
 {
+    // A cold first request on a busy two-core machine takes longer than bUnit's 1 s default.
+    static AppHarness() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
     private readonly string _dir = Directory.CreateTempSubdirectory("minevo-test-").FullName;
     private readonly SchoolApiFixture _school = new();
 

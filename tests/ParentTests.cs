@@ -10,7 +10,6 @@ namespace Minevo.Tests;
 
 public class ParentTests
 {
-    static ParentTests() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10); // two busy cores
 
     static readonly Guid Amina = State.Key("s1"), Youssef = State.Key("s5"), Yacine = State.Key("s2");
 
@@ -23,8 +22,8 @@ public class ParentTests
         return h;
     }
 
-    static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
-        cut.FindAll("button").First(b => b.TextContent == text).Click();
+    static Task Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
+        cut.FindAll("button").First(b => b.TextContent == text).ClickAsync(new());
 
     static async Task<MinevoApiClient> Staff(AppHarness h, string code)
     {
@@ -34,11 +33,11 @@ public class ParentTests
     }
 
     /// <summary>What was printed (the phone stand-in's text-to-speech prints what it says).</summary>
-    static string Printed(Action run)
+    static async Task<string> Printed(Func<Task> run)
     {
         var old = Console.Out; var w = new StringWriter();
         Console.SetOut(w);
-        try { run(); } finally { Console.SetOut(old); }
+        try { await run(); } finally { Console.SetOut(old); }
         return w.ToString();
     }
 
@@ -47,12 +46,12 @@ public class ParentTests
     {
         await using var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
         var cut = h.Ui.Render<P.Login>();
-        cut.FindAll("input")[0].Change(" 0550123456 ");
-        cut.FindAll("input")[1].Change("0000");
-        cut.Find("button").Click();
+        await cut.FindAll("input")[0].ChangeAsync(new() { Value = " 0550123456 " });
+        await cut.FindAll("input")[1].ChangeAsync(new() { Value = "0000" });
+        await cut.Find("button").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal("الرمز أو كلمة المرور غير صحيحة", cut.Find(".minevo-err").TextContent));
-        cut.FindAll("input")[1].Change("1234");
-        cut.Find("button").Click();
+        await cut.FindAll("input")[1].ChangeAsync(new() { Value = "1234" });
+        await cut.Find("button").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.EndsWith("/select-child", h.Nav.Uri));
         Assert.False(string.IsNullOrEmpty(await h.Get<ITokenStore>().GetAccessTokenAsync()));
         Assert.Equal(h.ApiBase, Preferences.Default.Get("api_base", ""));
@@ -65,11 +64,11 @@ public class ParentTests
         var child = h.Get<SelectedChildContext>();
         var cut = h.Ui.Render<P.SelectChild>();
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-child-card").Count));
-        cut.FindAll(".minevo-child-card").Single(c => c.TextContent.Contains("يوسف")).Click();
+        await cut.FindAll(".minevo-child-card").Single(c => c.TextContent.Contains("يوسف")).ClickAsync(new());
         Assert.Equal(Youssef, child.ChildId);
         Assert.Equal("http://localhost/", h.Nav.Uri);
 
-        Click(cut, "خروج");
+        await Click(cut, "خروج");
         cut.WaitForAssertion(() => Assert.EndsWith("/login", h.Nav.Uri));
         Assert.Null(await h.Get<ITokenStore>().GetAccessTokenAsync());
         Assert.False(child.HasChild);
@@ -110,7 +109,7 @@ public class ParentTests
         var presence = h.Ui.Render<P.Presence>();
         presence.WaitForAssertion(() => Assert.Contains("حاضر", presence.Find(".minevo-status").TextContent));
         Assert.Equal(["دخول القسم", "نشاط: ورشة الرسم"], presence.FindAll(".row strong").SkipLast(1).Select(s => s.TextContent));
-        Click(presence, "عرض سجل الحضور");
+        await Click(presence, "عرض سجل الحضور");
         Assert.EndsWith("/profile", h.Nav.Uri);
 
         var profile = h.Ui.Render<P.Profile>();
@@ -123,15 +122,15 @@ public class ParentTests
         var hw = h.Ui.Render<P.Homework>();
         hw.WaitForAssertion(() => Assert.Equal(2, hw.FindAll(".minevo-badge").Count));
         Assert.Contains("مراجعة جدول الضرب في 4", hw.Markup);
-        Click(hw, "ساعدني");
+        await Click(hw, "ساعدني");
         Assert.EndsWith("/assistant", h.Nav.Uri);
 
         var more = h.Ui.Render<P.More>();
-        more.FindAll(".minevo-card")[0].Click();
+        await more.FindAll(".minevo-card")[0].ClickAsync(new());
         Assert.EndsWith("/appointments", h.Nav.Uri);
-        more.FindAll(".minevo-card")[1].Click();
+        await more.FindAll(".minevo-card")[1].ClickAsync(new());
         Assert.EndsWith("/profile", h.Nav.Uri);
-        more.Find("button").Click();
+        await more.Find("button").ClickAsync(new());
         more.WaitForAssertion(() => Assert.EndsWith("/login", h.Nav.Uri));
         Assert.Null(await h.Get<ITokenStore>().GetAccessTokenAsync());
         Assert.False(h.Get<SelectedChildContext>().HasChild);
@@ -157,9 +156,9 @@ public class ParentTests
         cut.WaitForAssertion(() => Assert.Contains("السنة الثالثة أ", cut.Find(".acad-hero").TextContent));
         Assert.Contains("المشاركة", cut.Markup);
         var head = cut.Find(".att-head").TextContent;
-        cut.FindAll(".att-head button")[0].Click();
+        await cut.FindAll(".att-head button")[0].ClickAsync(new());
         cut.WaitForAssertion(() => Assert.NotEqual(head, cut.Find(".att-head").TextContent));
-        Click(cut, "تقرير PDF");
+        await Click(cut, "تقرير PDF");
         cut.WaitForAssertion(() => Assert.Contains("ملخص التلميذ(ة) أمينة بوزيد",
             h.Ui.JSInterop.VerifyInvoke("minevoPrintHtml").Arguments[0] as string));
     }
@@ -170,15 +169,15 @@ public class ParentTests
         await using var h = await Parent(Amina);
         var cut = h.Ui.Render<P.Library>();
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".subject-card")));
-        cut.FindAll(".subject-card").Single(c => c.TextContent.Contains("رياضيات")).Click();
+        await cut.FindAll(".subject-card").Single(c => c.TextContent.Contains("رياضيات")).ClickAsync(new());
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".lesson-card")));
         var all = cut.FindAll(".lesson-card").Count;
-        cut.FindAll(".minevo-chip").Single(c => c.TextContent == "تمارين").Click();
+        await cut.FindAll(".minevo-chip").Single(c => c.TextContent == "تمارين").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.InRange(cut.FindAll(".lesson-card").Count, 1, all - 1));
         Assert.All(cut.FindAll(".lesson-card .hint:first-of-type"), p => Assert.EndsWith("تمرين", p.TextContent));
-        cut.FindAll(".minevo-chip")[0].Click();
+        await cut.FindAll(".minevo-chip")[0].ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(all, cut.FindAll(".lesson-card").Count));
-        Click(cut, "اقرأ PDF");
+        await Click(cut, "اقرأ PDF");
         cut.WaitForAssertion(() => h.Ui.JSInterop.VerifyInvoke("MinevoMediaViewer.open"));
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(MediaViewerJs.LastBytes!, 0, 4));
     }
@@ -198,8 +197,8 @@ public class ParentTests
         await using var h = await Parent(Amina);
         var cut = h.Ui.Render<P.Appointments>();
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-row").Count));
-        cut.Find("textarea").Change("متابعة الإملاء");
-        Click(cut, "إرسال الطلب");
+        await cut.Find("textarea").ChangeAsync(new() { Value = "متابعة الإملاء" });
+        await Click(cut, "إرسال الطلب");
         cut.WaitForAssertion(() => Assert.Contains("أُرسل طلب الموعد", cut.Markup));
         string Mine() => cut.FindAll(".minevo-row").Single(r => r.TextContent.Contains("متابعة الإملاء")).TextContent;
         Assert.Contains("قيد الانتظار", Mine());
@@ -217,13 +216,13 @@ public class ParentTests
         await using var h = await Parent(Amina);
         var inbox = h.Ui.Render<P.Chat>();
         inbox.WaitForAssertion(() => Assert.Equal(2, inbox.FindAll(".minevo-list .row").Count));
-        inbox.FindAll("button").Single(b => b.TextContent.StartsWith("مراسلة الإدارة")).Click();
+        await inbox.FindAll("button").Single(b => b.TextContent.StartsWith("مراسلة الإدارة")).ClickAsync(new());
         inbox.WaitForAssertion(() => Assert.EndsWith($"/chat/{Amina}", h.Nav.Uri)); // the bell may still be loading
 
         var cut = h.Ui.Render<P.ChatThread>(p => p.Add(x => x.Id, Amina));
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".bubble").Count));
-        cut.Find("textarea").Change("هل تغيّر مكانها؟");
-        Click(cut, "إرسال");
+        await cut.Find("textarea").ChangeAsync(new() { Value = "هل تغيّر مكانها؟" });
+        await Click(cut, "إرسال");
         cut.WaitForAssertion(() => Assert.Contains("هل تغيّر مكانها؟", cut.FindAll(".bubble.me")[^1].TextContent));
 
         await (await Staff(h, "TCH2026")).SendNotebookAsync(Amina, "مراسلة", "نعم، سأنقلها.");
@@ -237,22 +236,22 @@ public class ParentTests
         await using var h = await Parent(Amina);
         var cut = h.Ui.Render<P.FamilyAssistant>();
         cut.WaitForAssertion(() => Assert.Contains("رياضيات", cut.Find("select").TextContent));
-        cut.Find("select").Change("رياضيات");
-        cut.FindAll("select")[1].Change("الجمع بالاحتفاظ");
-        var spoken = Printed(() => Ask(cut, "اشرح لي الدرس", "الفكرة: عشر آحاد")); // read aloud at once (auto-read on)
+        await cut.Find("select").ChangeAsync(new() { Value = "رياضيات" });
+        await cut.FindAll("select")[1].ChangeAsync(new() { Value = "الجمع بالاحتفاظ" });
+        var spoken = await Printed(() => Ask(cut, "اشرح لي الدرس", "الفكرة: عشر آحاد")); // read aloud at once (auto-read on)
         Assert.StartsWith("[speak ar] درس «الجمع بالاحتفاظ»", spoken);
-        Assert.Equal(spoken, Printed(() => Ask(cut, "اقرأ لي بصوت عالٍ", "الفكرة")));
-        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 1: ابدأ");
-        Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 2: لا تنسَ");
-        Ask(cut, "أعطني مثالاً", "مثال من الدرس: 47 + 38");
-        cut.Find("input[type=checkbox]").Change(true);
-        Ask(cut, "إظهار الحل النهائي", "الحل والشرح: نجمع");
+        Assert.Equal(spoken, await Printed(() => Ask(cut, "اقرأ لي بصوت عالٍ", "الفكرة")));
+        await Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 1: ابدأ");
+        await Ask(cut, "طفلي لم يفهم — تلميح", "تلميح 2: لا تنسَ");
+        await Ask(cut, "أعطني مثالاً", "مثال من الدرس: 47 + 38");
+        await cut.Find("input[type=checkbox]").ChangeAsync(new() { Value = true });
+        await Ask(cut, "إظهار الحل النهائي", "الحل والشرح: نجمع");
     }
 
     /// <summary>Clicks, then waits for the answer and for the buttons to be free again.</summary>
-    static void Ask(IRenderedComponent<P.FamilyAssistant> cut, string button, string expect)
+    static async Task Ask(IRenderedComponent<P.FamilyAssistant> cut, string button, string expect)
     {
-        Click(cut, button);
+        await Click(cut, button);
         cut.WaitForAssertion(() =>
         {
             Assert.Contains(expect, cut.Find(".fa-answer").TextContent);
@@ -267,22 +266,22 @@ public class ParentTests
         var child = h.Get<SelectedChildContext>();
         var cut = h.Ui.Render<P.Notifications>();
         cut.WaitForAssertion(() => Assert.Equal(8, cut.FindAll("button.minevo-card").Count));
-        void Open(string title, string path)
+        async Task Open(string title, string path)
         {
-            cut.FindAll("button.minevo-card").Single(b => b.QuerySelector("strong")!.TextContent == title).Click();
+            await cut.FindAll("button.minevo-card").Single(b => b.QuerySelector("strong")!.TextContent == title).ClickAsync(new());
             cut.WaitForAssertion(() => Assert.Equal(path, new Uri(h.Nav.Uri).AbsolutePath));
         }
-        Open("واجب جديد: تمارين الجمع بالاحتفاظ", "/homework");
-        Open("رسالة من المعلم", $"/chat/{Amina}");
-        Open("دخول المدرسة", "/presence");
-        Open("بداية حصة الرياضيات", "/");
-        Open("زيارة طبية", "/presence");
+        await Open("واجب جديد: تمارين الجمع بالاحتفاظ", "/homework");
+        await Open("رسالة من المعلم", $"/chat/{Amina}");
+        await Open("دخول المدرسة", "/presence");
+        await Open("بداية حصة الرياضيات", "/");
+        await Open("زيارة طبية", "/presence");
         Assert.Equal(Amina, child.ChildId);
-        Open("تم قبول موعدكم", "/appointments"); // about يوسف: the selected child switches first
+        await Open("تم قبول موعدكم", "/appointments"); // about يوسف: the selected child switches first
         Assert.Equal(Youssef, child.ChildId);
         Assert.Equal("يوسف بوزيد", child.DisplayName);
-        Open("غياب المعلم", "/schedule");
-        Open("غياب", "/presence");
+        await Open("غياب المعلم", "/schedule");
+        await Open("غياب", "/presence");
     }
 
     [Fact]
@@ -290,11 +289,11 @@ public class ParentTests
     {
         await using var h = await AppHarness.StartAsync(MauiProgram.CreateMauiApp);
         var speech = h.Get<ISpeechService>();
-        var said = Printed(() => speech.SpeakAsync("## **الجمع** 😀 [مثال](x) `47+38`\n⚠\uFE0F انتبه ✏\uFE0F").Wait());
+        var said = await Printed(() => speech.SpeakAsync("## **الجمع** 😀 [مثال](x) `47+38`\n⚠\uFE0F انتبه ✏\uFE0F"));
         Assert.Equal("[speak ar] الجمع مثال x 47+38 تنبيه: انتبه", said.Trim());
-        said = Printed(() => speech.SpeakAsync(new string('ب', 2000)).Wait());
+        said = await Printed(() => speech.SpeakAsync(new string('ب', 2000)));
         Assert.Equal(1800, said.Trim().Length - "[speak ar] ".Length);
-        Assert.Empty(Printed(() => speech.SpeakAsync("** 😀 **").Wait()));
+        Assert.Empty(await Printed(() => speech.SpeakAsync("** 😀 **")));
         Assert.False(speech.IsSpeaking);
     }
 }

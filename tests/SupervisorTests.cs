@@ -10,7 +10,6 @@ public class SupervisorTests
 {
     private static readonly DateOnly Today = DateOnly.FromDateTime(DateTime.Today);
 
-    static SupervisorTests() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10); // a cold first request takes over bUnit's 1 s
 
     private static async Task<AppHarness> SignedIn(string code = "SUP2026")
     {

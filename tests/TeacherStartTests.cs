@@ -14,11 +14,11 @@ public class TeacherStartTests
 
     private static Task<AppHarness> Start() => AppHarness.StartAsync(Minevo.Apps.TeacherMaui.MauiProgram.CreateMauiApp);
 
-    private static IRenderedComponent<Login> SignIn(AppHarness h, string code)
+    private static async Task<IRenderedComponent<Login>> SignIn(AppHarness h, string code)
     {
         var cut = h.Ui.Render<Login>();
-        cut.Find("input").Change(code);
-        cut.Find("button").Click();
+        await cut.Find("input").ChangeAsync(new() { Value = code });
+        await cut.Find("button").ClickAsync(new());
         return cut;
     }
 
@@ -28,7 +28,7 @@ public class TeacherStartTests
     public async Task Teacher_code_signs_in_and_reaches_select_class()
     {
         await using var h = await Start();
-        var cut = SignIn(h, " tch2026 ");
+        var cut = await SignIn(h, " tch2026 ");
         cut.WaitForAssertion(() => Assert.EndsWith("/select-class", h.Nav.Uri), Wait);
         Assert.True(await SignedIn(h));
     }
@@ -37,7 +37,7 @@ public class TeacherStartTests
     public async Task Supervisor_only_code_is_refused_and_signed_out()
     {
         await using var h = await Start();
-        var cut = SignIn(h, "SUP2026");
+        var cut = await SignIn(h, "SUP2026");
         cut.WaitForAssertion(() => Assert.Equal("هذا الرمز لتطبيق المراقب", cut.Find(".minevo-err").TextContent), Wait);
         Assert.False(await SignedIn(h));
         Assert.DoesNotContain("select-class", h.Nav.Uri);
@@ -48,7 +48,7 @@ public class TeacherStartTests
     {
         await using var h = await Start();
         Preferences.Default.Set("api_base", "http://127.0.0.1:9/"); // a request would fail with a connection message instead
-        var cut = SignIn(h, "ab1");
+        var cut = await SignIn(h, "ab1");
         cut.WaitForAssertion(() => Assert.StartsWith("اكتب رمز البطاقة كاملاً", cut.Find(".minevo-err").TextContent), Wait);
     }
 
@@ -58,7 +58,7 @@ public class TeacherStartTests
         await using var h = await Start();
         await h.Api.LoginWithCodeAsync("TCH2026");
         var pick = h.Ui.Render<SelectClass>();
-        pick.WaitForElement(".minevo-child-card", Wait).Click();
+        await pick.WaitForElement(".minevo-child-card", Wait).ClickAsync(new());
         Assert.Equal("/", ((BunitNavigationManager)h.Nav).History.First().Uri);
         Assert.Equal("السنة الثالثة أ", Preferences.Default.Get("minevo_selected_class_name", ""));
 
@@ -77,7 +77,7 @@ public class TeacherStartTests
         ctx.Select((await h.Api.GetClassesAsync())![0]);
         var cut = h.Ui.Render<SelectClass>();
         cut.WaitForElement(".minevo-child-card.on", Wait);
-        cut.Find("button").Click();
+        await cut.Find("button").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.EndsWith("/login", h.Nav.Uri), Wait);
         Assert.False(await SignedIn(h));
         Assert.Null(ctx.ClassId);
