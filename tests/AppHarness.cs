@@ -13,8 +13,13 @@ namespace Minevo.Tests;
 /// </summary>
 public sealed class AppHarness : IAsyncDisposable
 {
-    // A cold first request on a busy two-core machine takes longer than bUnit's 1 s default.
-    static AppHarness() => BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+    // A cold first request on a busy two-core machine takes longer than bUnit's 1 s default, and tests
+    // that block on the renderer must not starve the server's and the client's pool threads.
+    static AppHarness()
+    {
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        ThreadPool.SetMinThreads(32, 32);
+    }
 
     private readonly string _dir = Directory.CreateTempSubdirectory("minevo-test-").FullName;
     private readonly SchoolApiFixture _school = new();
