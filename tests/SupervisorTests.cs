@@ -18,15 +18,6 @@ public class SupervisorTests
         return h;
     }
 
-    // Loaded: rendered again after OnInitializedAsync, and the renderer idle, so handlers found now stay valid.
-    private static IRenderedComponent<T> Loaded<T>(AppHarness h) where T : Microsoft.AspNetCore.Components.IComponent
-    {
-        var cut = h.Ui.Render<T>();
-        cut.WaitForState(() => cut.RenderCount > 1);
-        cut.InvokeAsync(() => { }).Wait();
-        return cut;
-    }
-
     private static MinevoApiClient Client(AppHarness h) => new(new HttpClient { BaseAddress = new Uri(h.ApiBase) }, new MemoryTokenStore());
 
     [Fact]
@@ -65,7 +56,7 @@ public class SupervisorTests
     public async Task Home_ProfileStatsRangesAndFilters()
     {
         await using var h = await SignedIn();
-        var cut = Loaded<Home>(h);
+        var cut = h.Ui.Render<Home>();
         cut.WaitForAssertion(() => Assert.Contains("SUP2026", cut.Markup));
         Assert.Contains("كريم حداد", cut.Markup);
         Assert.Equal(new[] { "2", "8" }, cut.FindAll(".minevo-card")[0].QuerySelectorAll("strong").Skip(1).Select(x => x.TextContent));
@@ -95,7 +86,7 @@ public class SupervisorTests
     public async Task Home_CodeChange_NewCodeSignsInOldDoesNot_Logout()
     {
         await using var h = await SignedIn();
-        var cut = Loaded<Home>(h);
+        var cut = h.Ui.Render<Home>();
         cut.WaitForAssertion(() => Assert.Contains("SUP2026", cut.Markup));
         await cut.Find("input[placeholder^='رمز جديد']").ChangeAsync(new() { Value = "karim26" });
         await cut.FindAll("button").Single(b => b.TextContent == "حفظ الرمز").ClickAsync(new());
@@ -114,7 +105,7 @@ public class SupervisorTests
     public async Task Gate_SearchAsYouType_EachActionShownInStatusStatsAndParentsDay_CameraStopsAtPermission()
     {
         await using var h = await SignedIn();
-        var cut = Loaded<Gate>(h);
+        var cut = h.Ui.Render<Gate>();
         cut.WaitForAssertion(() => Assert.Equal(8, cut.FindAll(".minevo-card").Count));
         await cut.Find("input").InputAsync(new() { Value = "أنس" });
         cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".minevo-card")));
@@ -158,7 +149,7 @@ public class SupervisorTests
         await teacher.LoginWithCodeAsync("TCH2026");
         foreach (var s in (await teacher.GetStudentsAsync()).Take(2)) await teacher.RecordMealAsync(s.Id, "Lunch", "Qr");
 
-        var cut = Loaded<Field>(h);
+        var cut = h.Ui.Render<Field>();
         cut.WaitForAssertion(() => Assert.Equal("2", cut.Find(".minevo-card .minevo-row strong").TextContent));
         Assert.Equal(new[] { "السنة الثالثة أ", "السنة الخامسة أ" }, cut.FindAll("select option").Select(o => o.TextContent));
         await cut.FindAll("input[type=number]")[0].ChangeAsync(new() { Value = "20" });
@@ -181,7 +172,7 @@ public class SupervisorTests
     public async Task Notes_FindWriteWithFollowUp_ListedAfterSaving()
     {
         await using var h = await SignedIn();
-        var cut = Loaded<Notes>(h);
+        var cut = h.Ui.Render<Notes>();
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-card").Count));
         await cut.Find("input").ChangeAsync(new() { Value = "سارة" });
         await cut.FindAll("button").Single(b => b.TextContent == "بحث").ClickAsync(new());
@@ -199,10 +190,16 @@ public class SupervisorTests
     }
 
     [Fact]
-    public async Task Recess_StartRecordIssuesEnd()
+    public async Task Recess_EndStartRecordIssues()
     {
         await using var h = await SignedIn("GATE2026");
-        var cut = Loaded<Recess>(h);
+        await h.Api.StartRecessAsync("الساحة أ", 80); // a watch is running when the page opens
+        var cut = h.Ui.Render<Recess>();
+        cut.WaitForAssertion(() => Assert.Contains("الفسحة الآن: الساحة أ", cut.Markup));
+        await cut.FindAll("button").Single(b => b.TextContent == "إنهاء المراقبة").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Contains("بدء المراقبة", cut.Markup));
+        Assert.Null((await h.Api.GetRecessAsync())!.WatchId);
+
         await cut.FindAll("input")[0].ChangeAsync(new() { Value = "الساحة ب" });
         await cut.FindAll("input")[1].ChangeAsync(new() { Value = "120" });
         await cut.FindAll("button").Single(b => b.TextContent == "بدء المراقبة").ClickAsync(new());
@@ -214,9 +211,6 @@ public class SupervisorTests
         await cut.FindAll("button").Single(b => b.TextContent == "سلوك").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".minevo-row").Count));
         Assert.StartsWith("عاجل", (await h.Api.GetSupervisorTodayAsync())!.Alerts.Single(a => a.Kind == "injury").Title);
-        await cut.FindAll("button").Single(b => b.TextContent == "إنهاء المراقبة").ClickAsync(new());
-        cut.WaitForAssertion(() => Assert.Contains("بدء المراقبة", cut.Markup));
-        Assert.Null((await h.Api.GetRecessAsync())!.WatchId);
     }
 
     [Fact]
@@ -224,7 +218,7 @@ public class SupervisorTests
     {
         await using var h = await SignedIn();
         h.Nav.NavigateTo("/notifications");
-        var cut = Loaded<Notifications>(h);
+        var cut = h.Ui.Render<Notifications>();
         cut.WaitForAssertion(() => Assert.Contains("تأخر متكرر", cut.Markup));
         await cut.Find(".minevo-card").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Equal("http://localhost/", h.Nav.Uri));
