@@ -92,9 +92,9 @@ public class StudentFileTests
         Assert.StartsWith("data:image/", cut.Find(".sf-av img").GetAttribute("src"));
         Assert.Contains(s.QrCode, cut.Markup);
 
-        cut.FindAll(".sf-tabs button").Single(b => b.TextContent == "العائلة").Click();
+        await cut.FindAll(".sf-tabs button").Single(b => b.TextContent == "العائلة").ClickAsync(new());
         Assert.Contains(g.Phone, cut.Markup);
-        cut.FindAll(".sf-tabs button").Single(b => b.TextContent == "يوميات").Click();
-        Assert.Contains($"{month!.PresenceRate:0}%", cut.Markup);
+        await cut.FindAll(".sf-tabs button").Single(b => b.TextContent == "يوميات").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Contains($"{month!.PresenceRate:0}%", cut.Markup)); // the month loads last
     }
 }
