@@ -1,14 +1,6 @@
-using Microsoft.AspNetCore.Components.WebView.Maui;
-using Minevo.Apps.ParentMaui.Components;
-
 namespace Minevo.Apps.ParentMaui;
 
 public partial class MainPage : ContentPage
 {
-	public MainPage()
-	{
-		InitializeComponent();
-		// The Blazor layout draws its own bottom menu, so the native bar is hidden.
-		NavigationPage.SetHasNavigationBar(this, false);
-	}
+	public MainPage() => InitializeComponent();
 }
