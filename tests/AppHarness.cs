@@ -23,6 +23,7 @@ public sealed class AppHarness : IAsyncDisposable
 
     private readonly string _dir = Directory.CreateTempSubdirectory("minevo-test-").FullName;
     private readonly SchoolApiFixture _school = new();
+    public SchoolApiFixture School => _school;
 
     public BunitContext Ui { get; } = new();
     public MauiApp App { get; private set; } = null!;

@@ -88,6 +88,7 @@ public class ParentTests
         Assert.Equal([$"{today}", "2", "1"], cut.FindAll(".minevo-glance b").Select(b => b.TextContent));
         Assert.Equal(today, cut.FindAll(".minevo-timeline .row").Count);
         Assert.Equal((await h.Api.GetChildDayProgressAsync(Amina))!.Periods.Count, cut.FindAll(".period-step").Count);
+        PastPeriods(cut, "done");   // she came at 07:50
         Assert.Contains("تمارين الجمع بالاحتفاظ", cut.Find(".minevo-card p[style]").TextContent); // due tomorrow, before the one due in 3 days
         Assert.Equal("8", cut.Find(".minevo-bell .n").TextContent);
 
@@ -100,6 +101,17 @@ public class ParentTests
         cut = h.Ui.Render<P.Home>();
         cut.WaitForAssertion(() => Assert.Contains("لم يتم تسجيل حضور ياسين مرابط اليوم", cut.Markup));
         Assert.Contains("danger", cut.Find(".minevo-status").ClassList);
+        PastPeriods(cut, "absent");   // no check-in today: no period of his turns green
+    }
+
+    /// <summary>Each period line step whose end («HH:mm – HH:mm») has passed carries <paramref name="status"/>.</summary>
+    static void PastPeriods(IRenderedComponent<P.Home> cut, string status)
+    {
+        foreach (var step in cut.FindAll(".period-step").Where(e => TimeOnly.Parse(e.QuerySelector("span:last-child")!.TextContent.Split('–')[1]) <= TimeOnly.FromDateTime(DateTime.Now)))
+        {
+            Assert.Contains(status, step.ClassList);
+            Assert.Equal(status == "done", step.QuerySelector(".bubble")!.TextContent == "✓");
+        }
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Reflection;
 using IElement = AngleSharp.Dom.IElement;
 using Microsoft.AspNetCore.Components;
 using Minevo.Apps.ApiClient;
@@ -78,14 +77,13 @@ public sealed class TeacherAttendanceTests
         await using var _ = h;
         var cut = h.Ui.Render<Attendance>();
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".minevo-row").Count), Wait);
-        // The Wi-Fi drops: this page's client reaches nothing any more.
-        var api = (MinevoApiClient)typeof(Attendance).GetProperty("Api", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(cut.Instance)!;
-        api.SetBaseUrl("http://127.0.0.1:9/");
+        await h.School.DisposeAsync();   // the server stops
         Act(cut, () => Pill(cut, "سارة").Click());
         cut.WaitForAssertion(() => Assert.Contains("حُفظ محلياً", cut.Find(".minevo-ok").TextContent), Wait);
         Assert.Equal("حاضر", Pill(cut, "سارة").TextContent);
-        Assert.Null(await Today(h, p["سارة"]));
 
+        await h.School.StartAsync();     // restarted afresh: the sign-in the phone kept still holds
+        Assert.Null(await Today(h, p["سارة"]));
         var home = h.Ui.Render<Home>();
         home.WaitForAssertion(() => Assert.Contains("تمت مزامنة 1", home.Markup), Wait);
         Assert.Equal("Present", await Today(h, p["سارة"]));
@@ -127,6 +125,10 @@ public sealed class TeacherAttendanceTests
         Open("CLS-3A");
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".av-chip").Count), Wait);
         Assert.Contains("ولي: محمد بوزيد", cut.Markup);
+        // Each chip's <img> first gets the photo's MediaUrl, which a web view loads with no bearer header.
+        using var webView = new HttpClient();
+        var photo = await webView.GetAsync(h.Api.MediaUrl($"/api/v1/students/{p["أمينة"]}/photo"));
+        Assert.Equal("image/svg+xml", photo.EnsureSuccessStatusCode().Content.Headers.ContentType?.MediaType);
         Assert.Equal((3, "السنة الثالثة أ"), (ctx.GradeLevel, ctx.ClassName));
 
         Open("stu-3002");

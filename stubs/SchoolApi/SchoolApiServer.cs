@@ -1,5 +1,6 @@
 // Part of the SchoolApi stand-in (the school's API server): builds, configures and starts the minimal API.
 using System.Text.Json.Serialization;
+using Microsoft.AspNetCore.DataProtection;
 
 namespace SchoolApi;
 
@@ -17,7 +18,11 @@ public static class SchoolApiServer
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.Converters.Add(new JsonStringEnumConverter()));
         var state = State.Load(seedFile ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
         builder.Services.AddSingleton(state);
+        // Tokens are signed with the data-protection keys kept in the user's profile, so they outlive a restart.
+        builder.Services.AddDataProtection().SetApplicationName("SchoolApi");
+        builder.Logging.AddFilter("Microsoft.AspNetCore.DataProtection", LogLevel.Error);
         var app = builder.Build();
+        state.Tokens = app.Services.GetRequiredService<IDataProtectionProvider>().CreateProtector("tokens").ToTimeLimitedDataProtector();
 
         // One request at a time: the single lock that keeps the in-memory state consistent.
         var gate = new SemaphoreSlim(1, 1);
@@ -27,11 +32,13 @@ public static class SchoolApiServer
             try
             {
                 var path = ctx.Request.Path.Value ?? "";
-                if (path.StartsWith("/api/v1/", StringComparison.OrdinalIgnoreCase) && !path.StartsWith("/api/v1/auth/", StringComparison.OrdinalIgnoreCase))
+                // A web view's <img> sends no bearer header: the pupil photo answers without one.
+                if (path.StartsWith("/api/v1/", StringComparison.OrdinalIgnoreCase) && !path.StartsWith("/api/v1/auth/", StringComparison.OrdinalIgnoreCase)
+                    && !(path.StartsWith("/api/v1/students/", StringComparison.OrdinalIgnoreCase) && path.EndsWith("/photo", StringComparison.OrdinalIgnoreCase)))
                 {
                     var h = ctx.Request.Headers.Authorization.ToString();
                     var token = h.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? h[7..].Trim() : "";
-                    if (!state.Tokens.TryGetValue(token, out var uid) || state.UserById(uid) is not { } user)
+                    if (state.UserOf(token) is not { } user)
                     {
                         await Api.Err(401, "انتهت الجلسة — سجّل الدخول مجدداً").ExecuteAsync(ctx);
                         return;

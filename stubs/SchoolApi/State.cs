@@ -3,6 +3,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Microsoft.AspNetCore.DataProtection;
 using Minevo.Apps.ApiClient;
 
 namespace SchoolApi;
@@ -91,7 +92,7 @@ public sealed class State
     public List<Visit> Visits = new();
     public List<StudyHall> StudyHalls = new();
     public List<Absence> TeacherAbsences = new();
-    public Dictionary<string, Guid> Tokens = new();
+    public ITimeLimitedDataProtector Tokens = null!;
     public Dictionary<Guid, (ActivityDraftDto Draft, Guid? ClassId)> Drafts = new();
 
     public static DateOnly Today => DateOnly.FromDateTime(DateTime.Now);
@@ -156,6 +157,11 @@ public sealed class State
     // ---- look-ups and scoping ----
 
     public User? UserById(Guid id) => Users.FirstOrDefault(u => u.Id == id);
+    public User? UserOf(string token)
+    {
+        try { return Guid.TryParse(Tokens.Unprotect(token), out var id) ? UserById(id) : null; }
+        catch (CryptographicException) { return null; }
+    }
     public ClassRoom? ClassOf(Pupil p) => Classes.FirstOrDefault(c => c.Id == p.ClassId);
     public Pupil? Pupil(Guid id) => Students.FirstOrDefault(p => p.Id == id);
     public string SubjectName(string code) => Subjects.FirstOrDefault(x => x.Code == code)?.NameAr ?? code;

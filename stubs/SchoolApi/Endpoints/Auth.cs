@@ -1,5 +1,6 @@
 // Part of the SchoolApi stand-in (the school's API server): sign-in with a card code or a parent's phone and password.
 using System.Security.Cryptography;
+using Microsoft.AspNetCore.DataProtection;
 using Minevo.Apps.ApiClient;
 
 namespace SchoolApi;
@@ -32,9 +33,8 @@ public static class AuthEndpoints
 
     static IResult Issue(State s, User u)
     {
-        string Token() => Convert.ToHexString(RandomNumberGenerator.GetBytes(24)).ToLowerInvariant();
-        var access = Token();
-        s.Tokens[access] = u.Id;
-        return Results.Ok(new LoginResponse(access, Token(), DateTimeOffset.Now.AddHours(12), s.Me(u)));
+        var expires = DateTimeOffset.Now.AddHours(12);
+        var refresh = Convert.ToHexString(RandomNumberGenerator.GetBytes(24)).ToLowerInvariant();
+        return Results.Ok(new LoginResponse(s.Tokens.Protect(u.Id.ToString(), expires), refresh, expires, s.Me(u)));
     }
 }

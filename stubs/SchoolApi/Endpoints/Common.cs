@@ -50,9 +50,9 @@ public static class CommonEndpoints
         });
 
         // A small SVG portrait with the pupil's initials; pupils without a photo answer 404.
-        api.MapGet("/students/{id:guid}/photo", (Guid id, HttpContext ctx, State s) =>
+        api.MapGet("/students/{id:guid}/photo", (Guid id, State s) =>
         {
-            if (s.VisiblePupil(ctx.Me(), id) is not { Photo: true } p) return Api.NotFound("لا صورة");
+            if (s.Pupil(id) is not { Photo: true } p) return Api.NotFound("لا صورة");
             var hue = Math.Abs(p.Id.GetHashCode()) % 360;
             var svg = $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"96\" height=\"96\" viewBox=\"0 0 96 96\">" +
                 $"<rect width=\"96\" height=\"96\" rx=\"48\" fill=\"hsl({hue},55%,55%)\"/><text x=\"48\" y=\"60\" font-size=\"34\" " +

@@ -27,7 +27,7 @@ public static class ParentEndpoints
             var cycle = WeekCycle(State.Today);
             var periods = c.Slots.Where(x => x.Day == (int)State.Today.DayOfWeek && (x.Cycle == 0 || x.Cycle == cycle)).OrderBy(x => x.Start)
                 .Select((x, i) => new DayPeriodStepDto(i + 1, s.SubjectName(x.Subject), x.Start.ToString("HH:mm"), x.End.ToString("HH:mm"),
-                    a?.Status == "Absent" ? "absent" : x.End <= now ? "done" : x.Start <= now ? "now" : "next")).ToList();
+                    a?.Status == "Absent" ? "absent" : x.End <= now ? (a?.Status is "Present" or "Late" ? "done" : "absent") : x.Start <= now ? "now" : "next")).ToList();
             return Results.Ok(new ChildDayProgressDto(id, State.Today, a is { Status: "Present" or "Late", CheckOutAt: null }, a?.CheckInAt, a?.CheckOutAt, periods));
         });
 
