@@ -22,12 +22,11 @@ public sealed class AppHarness : IAsyncDisposable
     }
 
     private readonly string _dir = Directory.CreateTempSubdirectory("minevo-test-").FullName;
-    private readonly SchoolApiFixture _school = new();
-    public SchoolApiFixture School => _school;
+    public SchoolApiFixture School { get; } = new();
 
     public BunitContext Ui { get; } = new();
     public MauiApp App { get; private set; } = null!;
-    public string ApiBase => _school.BaseUrl;
+    public string ApiBase => School.BaseUrl;
 
     public NavigationManager Nav => Ui.Services.GetRequiredService<NavigationManager>();
     public MinevoApiClient Api => Get<MinevoApiClient>();
@@ -36,7 +35,7 @@ public sealed class AppHarness : IAsyncDisposable
     public static async Task<AppHarness> StartAsync(Func<MauiApp> createMauiApp)
     {
         var h = new AppHarness();
-        await h._school.InitializeAsync();
+        await h.School.InitializeAsync();
         PhoneHost.Device.Install(h._dir);
         Preferences.Default.Set("api_base", h.ApiBase);
         h.App = createMauiApp();
@@ -49,7 +48,7 @@ public sealed class AppHarness : IAsyncDisposable
     {
         await Ui.DisposeAsync();
         App.Dispose();
-        await _school.DisposeAsync();
+        await School.DisposeAsync();
         try { Directory.Delete(_dir, true); } catch (IOException) { }
     }
 }
