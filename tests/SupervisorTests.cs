@@ -80,6 +80,10 @@ public class SupervisorTests
         await cut.FindAll("select")[1].ChangeAsync(new() { Value = c3.Students.Single(s => s.FirstName == "أمينة").Id.ToString() });
         Assert.Single(cut.FindAll(".minevo-card")[3].QuerySelectorAll(".minevo-row"));
         Assert.Contains("أمينة بوزيد", cut.FindAll(".minevo-card")[3].TextContent);
+
+        await h.School.DisposeAsync(); // a failed stats load shows its error
+        await cut.FindAll(".filters button")[1].ClickAsync(new());
+        Assert.NotEmpty(cut.Find(".minevo-err").TextContent);
     }
 
     [Fact]

@@ -75,7 +75,8 @@ public class QrScanPage : ContentPage
     {
         var value = e.Results?.FirstOrDefault()?.Value;
         if (string.IsNullOrWhiteSpace(value)) return;
-        await Finish(value.Trim());
+        // Detection is raised on the camera's thread; Finish pops the page, so it runs on the UI thread.
+        await MainThread.InvokeOnMainThreadAsync(() => Finish(value.Trim()));
     }
 
     private async Task Finish(string? value)

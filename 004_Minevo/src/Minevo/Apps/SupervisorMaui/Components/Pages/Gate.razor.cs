@@ -39,9 +39,10 @@ public partial class Gate
 
     private async Task Search()
     {
-        // Any failure empties the list, so errors look like no matches.
+        // Any failure empties the list and shows the error.
+        _err = null;
         try { _hits = await Api.SearchSupervisorStudentsAsync(_q); }
-        catch { _hits = new(); }
+        catch (Exception ex) { _hits = new(); _err = ex.Message; }
     }
 
     private async Task Scan()

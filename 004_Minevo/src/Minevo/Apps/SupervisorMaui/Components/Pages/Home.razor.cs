@@ -83,7 +83,8 @@ public partial class Home : ComponentBase
     private async Task LoadStats()
     {
         var (from, to) = Range();
-        _stats = await Api.GetSupervisorStatsAsync(from, to, _classId, _studentId);
+        try { _stats = await Api.GetSupervisorStatsAsync(from, to, _classId, _studentId); }
+        catch (Exception ex) { _err = ex.Message; }
     }
 
     private async Task SaveCode()

@@ -168,11 +168,12 @@ public class Recess : ComponentBase
     }
 
     /// <summary>
-    /// Failures only set _err. _state keeps whatever it held before, so the screen keeps showing
-    /// the last known watch.
+    /// Each load clears the last error; failures only set _err. _state keeps whatever it held
+    /// before, so the screen keeps showing the last known watch.
     /// </summary>
     private async Task Load()
     {
+        _err = null;
         try
         {
             _state = await Api.GetRecessAsync();
