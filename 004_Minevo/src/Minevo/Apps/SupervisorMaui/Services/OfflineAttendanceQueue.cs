@@ -17,7 +17,8 @@ public sealed class OfflineAttendanceQueue
         foreach (var i in list)
             try { await api.CheckInAsync(i.StudentId, i.Method, false, default); }
             catch { left.Add(i); }
-        Save(left);
+        // Check-ins enqueued while this flush awaited stay queued behind the failed ones.
+        Save(left.Concat(Read().Where(i => !list.Contains(i))));
         return list.Count - left.Count;
     }
 
