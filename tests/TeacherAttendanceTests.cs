@@ -105,6 +105,10 @@ public sealed class TeacherAttendanceTests
         Assert.Contains(stranger.ToString(), left);
         Assert.DoesNotContain(p["أنس"].ToString(), left);
         Assert.Equal(0, await q.FlushAsync(h.Api));
+        var flush = q.FlushAsync(h.Api);   // the stranger fails again, over the network
+        q.Enqueue(p["سارة"], "Manual");     // a check-in made meanwhile stays queued
+        Assert.Equal(0, await flush);
+        Assert.Contains(p["سارة"].ToString(), Preferences.Default.Get("minevo_offline_checkins", ""));
     }
 
     [Fact]

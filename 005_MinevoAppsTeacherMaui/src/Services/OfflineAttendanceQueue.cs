@@ -40,8 +40,9 @@ public sealed class OfflineAttendanceQueue
             }
         }
 
-        // Writing back only the failed items drops the sent ones and keeps the rest in their
-        // original order for the next flush.
+        // Writing back the failed items, then those enqueued while this flush awaited, drops the
+        // sent ones and keeps the rest in their original order for the next flush.
+        left.AddRange((JsonSerializer.Deserialize<List<Item>>(Preferences.Default.Get(Key, "[]")) ?? new List<Item>()).Where(i => !list.Contains(i)));
         Preferences.Default.Set(Key, JsonSerializer.Serialize(left));
         return ok;
     }
