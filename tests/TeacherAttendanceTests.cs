@@ -153,6 +153,10 @@ public sealed class TeacherAttendanceTests
         Tap(cut, "حاضر للمحددين");
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".av-chip .st.ok").Count), Wait);
         foreach (var id in p.Values) Assert.Equal("Present", await Today(h, id));
+        await h.School.DisposeAsync();   // the first bulk late mark fails, the server is back for the others
+        Act(cut, () => { cut.FindAll("button").First(b => b.TextContent.Trim() == "متأخر").Click(); Task.Run(h.School.StartAsync).Wait(); });
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".av-chip .st.late").Count), Wait);
+        Assert.NotEmpty(cut.FindAll(".minevo-err"));
         Tap(cut, "الملف الكامل للتلميذ");
         Assert.Matches("/students/[0-9a-f-]{36}$", h.Nav.Uri);
     }

@@ -832,10 +832,11 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages {
         ClassCtx.Select(cid, cls.Name);
         if (!string.IsNullOrWhiteSpace(cls.QrCode))
         {
-            try { await IdentifyCode(cls.QrCode); return; }
+            try { await IdentifyCode(cls.QrCode); if (_class?.ClassRoomId == cid) return; }
             catch { /* build from students below */ }
         }
 
+        _selected = new();
         var roster = _students.Where(s => s.ClassRoomId == cid)
             .Select(s => new QrResolveRosterStudentDto(s.Id, s.FirstName, s.LastName, "None", s.PhotoUrl, null)).ToList();
         _class = new QrResolveResult("Class", cls.QrCode ?? "", null, null, cid, cls.Name, null, null, roster);
@@ -1020,6 +1021,7 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages {
 
     private async Task Bulk(string kind)
     {
+        string? failed = null;
         foreach (var id in _selected.ToList())
         {
             _student = new StudentDto(id,
@@ -1027,7 +1029,9 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages {
                 _class?.Roster?.FirstOrDefault(x => x.StudentId == id)?.LastName ?? "",
                 default, 0, "", _class?.ClassRoomId, _class?.ClassName);
             await Act(kind);
+            failed ??= _error;
         }
+        _error = failed;
     }
 
     private async Task Act(string kind)
