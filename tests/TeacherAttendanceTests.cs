@@ -210,6 +210,11 @@ public sealed class TeacherAttendanceTests
         Assert.DoesNotContain("جدول الضرب في 5", mother);
         Assert.Contains("قراءة النص", father);
         Assert.Contains("جدول الضرب في 5", father);
+
+        h.Get<SelectedClassContext>().Select(Guid.NewGuid(), "السنة الثالثة ب");   // a new class with no pupils yet
+        var none = h.Ui.Render<Homework>();
+        none.WaitForAssertion(() => Assert.Equal(2, none.FindAll("select")[0].QuerySelectorAll("option").Length), Wait);
+        Assert.Single(none.FindAll("select")[1].QuerySelectorAll("option"));   // the whole class, no pupil of another
     }
 
     [Fact]

@@ -180,9 +180,9 @@ public class Homework : ComponentBase
         // Only a class found in the loaded list is saved to the shared context.
         if (cls != null) ClassCtx.Select(cls);
         _roster = _all.Where(s => s.ClassRoomId == cid).ToList();
-        // If no student carries this class id, every student is listed rather than an empty target
-        // list.
-        if (_roster.Count == 0) _roster = _all;
+        // If no student carries this class id, only students with no class id are listed, never
+        // another class's.
+        if (_roster.Count == 0) _roster = _all.Where(s => s.ClassRoomId == null).ToList();
     }
 
     private async Task Create()
@@ -190,7 +190,7 @@ public class Homework : ComponentBase
         // A class must be chosen and the title must be non-blank before anything is sent.
         if (!Guid.TryParse(_classId, out var cid) || string.IsNullOrWhiteSpace(_title)) { _error = "اختر القسم وأدخل العنوان"; return; }
         // While busy, the button is disabled, so a second tap cannot start another request.
-        _busy = true; _error = null;
+        _busy = true; _error = _msg = null;
         try
         {
             // The whole-group option has an empty value, which fails to parse and yields null,
