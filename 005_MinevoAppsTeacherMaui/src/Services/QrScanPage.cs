@@ -74,13 +74,13 @@ public class QrScanPage : ContentPage
     {
         var value = e.Results?.FirstOrDefault()?.Value;
         if (string.IsNullOrWhiteSpace(value)) return;
-        await Finish(value.Trim());
+        await MainThread.InvokeOnMainThreadAsync(() => Finish(value.Trim()));
     }
 
     private async Task Finish(string? value)
     {
-        // Detection events, the cancel button and OnDisappearing can all race here; the flag lets
-        // only the first one set the result and pop the page.
+        // Detection events (moved to the main thread), the cancel button and OnDisappearing can
+        // all reach here; the flag lets only the first one set the result and pop the page.
         if (_done) return;
         _done = true;
         try
