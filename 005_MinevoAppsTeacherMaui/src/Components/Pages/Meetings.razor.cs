@@ -56,7 +56,7 @@ public class Meetings : ComponentBase
                 builder.OpenElement(15, "p");
                 builder.AddAttribute(16, "class", "hint");
                 // The date is always shown as day/month/year, whatever the device culture.
-                builder.AddContent(17, item.PreferredDate.ToString("dd/MM/yyyy"));
+                builder.AddContent(17, item.PreferredDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture));
                 builder.AddContent(18, " ");
                 builder.AddContent(19, item.PreferredTime);
                 builder.AddMarkupContent(20, " — ");
@@ -141,12 +141,13 @@ public class Meetings : ComponentBase
     /// </summary>
     private async Task Reply(Guid id, bool ok)
     {
+        _error = null;
         try
         {
             await Api.RespondMeetingAsync(id, ok ? "Accepted" : "Declined",
                 ok ? "نرحّب بكم في الموعد المقترح." : "نعتذر، الموعد غير مناسب. نقترح التنسيق لاحقاً.");
             // If the reply call throws, this reload is skipped and the list keeps its old state;
-            // _error is never cleared, so an earlier message stays visible after later successes.
+            // _error is cleared first, so an earlier message does not outlive a later success.
             _list = await Api.GetMeetingsAsync() ?? [];
         }
         catch (Exception ex)

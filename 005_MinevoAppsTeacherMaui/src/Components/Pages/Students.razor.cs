@@ -19,6 +19,7 @@ public class Students : ComponentBase
     private Dictionary<Guid, string> _status = new();
     private string _q = "";
     private string _filter = "all";
+    private string? _error;
 
     /// <summary>
     /// A blank or whitespace query matches everyone; otherwise the query is matched
@@ -115,6 +116,13 @@ public class Students : ComponentBase
             builder.CloseElement();
         }
         builder.CloseElement();
+        if (!string.IsNullOrEmpty(_error))
+        {
+            builder.OpenElement(49, "div");
+            builder.AddAttribute(50, "class", "minevo-err");
+            builder.AddContent(51, _error);
+            builder.CloseElement();
+        }
 
         builder.CloseElement();
     }
@@ -150,7 +158,7 @@ public class Students : ComponentBase
                 foreach (var r in att)
                     _status[r.StudentId] = r.Status;
             }
-            catch { }
+            catch (Exception ex) { _error = ex.Message; }
         }
     }
 

@@ -109,9 +109,9 @@ public class TeacherAbsence : ComponentBase
     private async Task Send()
     {
         _busy = true;
-        // Only the error is cleared on each attempt; a success message from an earlier send is
-        // left as it is.
-        _error = null;
+        // Both messages are cleared on each attempt, so an earlier success never stands beside a
+        // new error.
+        _error = _ok = null;
         try
         {
             // The time of day is dropped, and ClassId is passed through even when no class is
