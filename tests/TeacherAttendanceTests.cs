@@ -105,6 +105,10 @@ public sealed class TeacherAttendanceTests
         Assert.Contains(stranger.ToString(), left);
         Assert.DoesNotContain(p["أنس"].ToString(), left);
         Assert.Equal(0, await q.FlushAsync(h.Api));
+        var flush = q.FlushAsync(h.Api);   // the stranger fails again, over the network
+        q.Enqueue(p["سارة"], "Manual");     // a check-in made meanwhile stays queued
+        Assert.Equal(0, await flush);
+        Assert.Contains(p["سارة"].ToString(), Preferences.Default.Get("minevo_offline_checkins", ""));
     }
 
     [Fact]
@@ -149,6 +153,10 @@ public sealed class TeacherAttendanceTests
         Tap(cut, "حاضر للمحددين");
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".av-chip .st.ok").Count), Wait);
         foreach (var id in p.Values) Assert.Equal("Present", await Today(h, id));
+        await h.School.DisposeAsync();   // the first bulk late mark fails, the server is back for the others
+        Act(cut, () => { cut.FindAll("button").First(b => b.TextContent.Trim() == "متأخر").Click(); Task.Run(h.School.StartAsync).Wait(); });
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".av-chip .st.late").Count), Wait);
+        Assert.NotEmpty(cut.FindAll(".minevo-err"));
         Tap(cut, "الملف الكامل للتلميذ");
         Assert.Matches("/students/[0-9a-f-]{36}$", h.Nav.Uri);
     }
@@ -202,6 +210,11 @@ public sealed class TeacherAttendanceTests
         Assert.DoesNotContain("جدول الضرب في 5", mother);
         Assert.Contains("قراءة النص", father);
         Assert.Contains("جدول الضرب في 5", father);
+
+        h.Get<SelectedClassContext>().Select(Guid.NewGuid(), "السنة الثالثة ب");   // a new class with no pupils yet
+        var none = h.Ui.Render<Homework>();
+        none.WaitForAssertion(() => Assert.Equal(2, none.FindAll("select")[0].QuerySelectorAll("option").Length), Wait);
+        Assert.Single(none.FindAll("select")[1].QuerySelectorAll("option"));   // the whole class, no pupil of another
     }
 
     [Fact]
