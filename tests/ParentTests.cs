@@ -55,6 +55,8 @@ public class ParentTests
         cut.WaitForAssertion(() => Assert.EndsWith("/select-child", h.Nav.Uri));
         Assert.False(string.IsNullOrEmpty(await h.Get<ITokenStore>().GetAccessTokenAsync()));
         Assert.Equal(h.ApiBase, Preferences.Default.Get("api_base", ""));
+        Assert.False(Preferences.Default.ContainsKey("minevo_access")); // the session token is kept in secure storage only
+        Assert.Equal(await h.Get<ITokenStore>().GetAccessTokenAsync(), await SecureStorage.Default.GetAsync("minevo_access"));
     }
 
     [Fact]

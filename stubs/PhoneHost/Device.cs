@@ -1,5 +1,6 @@
 // Phone stand-in: the device services that MAUI Essentials can't give on plain net10.0 (preferences,
-// file system, share sheet, text-to-speech, the UI thread and its dispatcher), kept in one data folder.
+// secure storage, file system, share sheet, text-to-speech, the UI thread and its dispatcher), kept in one
+// data folder. Secure storage is, on this host, a plain file standing in for the device's key store.
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
@@ -13,11 +14,12 @@ namespace PhoneHost;
 
 public static class Device
 {
-    /// <summary>Points Preferences, FileSystem, Share, TextToSpeech and the dispatcher at this folder and console.</summary>
+    /// <summary>Points Preferences, SecureStorage, FileSystem, Share, TextToSpeech and the dispatcher at this folder and console.</summary>
     public static void Install(string dataDir)
     {
         Directory.CreateDirectory(dataDir);
         SetDefault(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(dataDir, "preferences.json")));
+        SetDefault(typeof(SecureStorage), "SetDefault", new FileSecureStorage(Path.Combine(dataDir, "secure-storage.json")));
         SetDefault(typeof(FileSystem), "SetCurrent", new Folders(dataDir));
         SetDefault(typeof(Share), "SetDefault", new ConsoleShare());
         SetDefault(typeof(TextToSpeech), "SetDefault", new ConsoleSpeech());
@@ -71,6 +73,16 @@ public static class Device
             if (type == typeof(DateTimeOffset)) return (T)(object)DateTimeOffset.Parse(text, CultureInfo.InvariantCulture);
             return (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
+    }
+
+    /// <summary>Secure storage: a plain JSON file here, standing in for the device's key store.</summary>
+    private sealed class FileSecureStorage(string file) : ISecureStorage
+    {
+        private readonly FilePreferences _file = new(file);
+        public Task<string?> GetAsync(string key) => Task.FromResult(_file.Get<string?>(key, null));
+        public Task SetAsync(string key, string value) { _file.Set(key, value); return Task.CompletedTask; }
+        public bool Remove(string key) { var had = _file.ContainsKey(key); _file.Remove(key); return had; }
+        public void RemoveAll() => _file.Clear();
     }
 
     private sealed class Folders(string dataDir) : IFileSystem

@@ -10,32 +10,30 @@ public sealed class PreferencesTokenStore : ITokenStore
     private const string Refresh = "minevo_refresh";
     private const string Me = "minevo_me";
 
-    public Task<string?> GetAccessTokenAsync()
+    public async Task<string?> GetAccessTokenAsync()
     {
         // A missing key and a blank stored value both come back as null, so callers treat either
         // one as signed out.
-        if (!Preferences.Default.ContainsKey(Access)) return Task.FromResult<string?>(null);
-        var t = Preferences.Default.Get(Access, string.Empty);
-        return Task.FromResult(string.IsNullOrWhiteSpace(t) ? null : t);
+        var t = await SecureStorage.Default.GetAsync(Access);
+        return string.IsNullOrWhiteSpace(t) ? null : t;
     }
 
-    public Task SetTokensAsync(string accessToken, string refreshToken, object? me)
+    public async Task SetTokensAsync(string accessToken, string refreshToken, object? me)
     {
         // Null tokens are stored as empty strings, which GetAccessTokenAsync then reads back as
         // null.
-        Preferences.Default.Set(Access, accessToken ?? string.Empty);
-        Preferences.Default.Set(Refresh, refreshToken ?? string.Empty);
+        await SecureStorage.Default.SetAsync(Access, accessToken ?? string.Empty);
+        await SecureStorage.Default.SetAsync(Refresh, refreshToken ?? string.Empty);
         // Passing a null profile keeps whatever profile was stored before rather than removing it.
         if (me is not null)
             Preferences.Default.Set(Me, JsonSerializer.Serialize(me));
-        return Task.CompletedTask;
     }
 
     public Task ClearAsync()
     {
         // All three keys are removed so that no stale profile outlives the tokens.
-        Preferences.Default.Remove(Access);
-        Preferences.Default.Remove(Refresh);
+        SecureStorage.Default.Remove(Access);
+        SecureStorage.Default.Remove(Refresh);
         Preferences.Default.Remove(Me);
         return Task.CompletedTask;
     }
