@@ -21,7 +21,7 @@ public sealed class MauiSpeechService : ISpeechService
         var spoken = Clean(text);
         if (string.IsNullOrWhiteSpace(spoken)) return;
 
-        _cts = new CancellationTokenSource();
+        var cts = _cts = new CancellationTokenSource();
         IsSpeaking = true;
         try
         {
@@ -41,14 +41,16 @@ public sealed class MauiSpeechService : ISpeechService
             }
 
             var opts = new SpeechOptions { Locale = ar, Pitch = 1.02f, Volume = 1f };
-            await TextToSpeech.Default.SpeakAsync(spoken, opts, _cts.Token);
+            // The call's own source: Stop may have cleared _cts (or a newer call replaced it) meanwhile.
+            await TextToSpeech.Default.SpeakAsync(spoken, opts, cts.Token);
         }
         catch (OperationCanceledException)
         {
         }
         finally
         {
-            IsSpeaking = false;
+            // A newer call that replaced _cts owns the flag now.
+            if (_cts == cts) IsSpeaking = false;
         }
     }
 
