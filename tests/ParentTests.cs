@@ -104,6 +104,11 @@ public class ParentTests
         cut.WaitForAssertion(() => Assert.Contains("لم يتم تسجيل حضور ياسين مرابط اليوم", cut.Markup));
         Assert.Contains("danger", cut.Find(".minevo-status").ClassList);
         PastPeriods(cut, "absent");   // no check-in today: no period of his turns green
+
+        await h.School.DisposeAsync(); // a failed load is shown as such, not as an absence
+        cut = h.Ui.Render<P.Home>();
+        cut.WaitForAssertion(() => Assert.Contains("تعذّر تحميل حضور اليوم", cut.Find(".minevo-status").TextContent));
+        Assert.DoesNotContain("لم يتم تسجيل حضور", cut.Markup);
     }
 
     /// <summary>Each period line step whose end («HH:mm – HH:mm») has passed carries <paramref name="status"/>.</summary>
@@ -125,6 +130,11 @@ public class ParentTests
         Assert.Equal(["دخول القسم", "نشاط: ورشة الرسم"], presence.FindAll(".row strong").SkipLast(1).Select(s => s.TextContent));
         await Click(presence, "عرض سجل الحضور");
         Assert.EndsWith("/profile", h.Nav.Uri);
+        await h.School.DisposeAsync(); // a failed load is shown as such, not as an absence
+        presence = h.Ui.Render<P.Presence>();
+        presence.WaitForAssertion(() => Assert.NotEmpty(presence.FindAll(".minevo-err")));
+        Assert.DoesNotContain("لم يتم تسجيل حضور", presence.Markup);
+        await h.School.StartAsync();
 
         var profile = h.Ui.Render<P.Profile>();
         profile.WaitForAssertion(() => Assert.Contains("أمينة", profile.Find(".sf-head").TextContent));
@@ -160,6 +170,10 @@ public class ParentTests
         Assert.Contains("تربية علمية", wed[0]); Assert.DoesNotContain("تربية إسلامية", wed[0]);
         Assert.Contains("تربية إسلامية", wed[1]); Assert.DoesNotContain("تربية علمية", wed[1]);
         Assert.All(cut.FindAll("table"), t => Assert.Contains("رياضيات08:00–09:00", t.QuerySelectorAll("td")[0].TextContent));
+        await h.School.DisposeAsync(); // a failed load is shown as such, not as an empty schedule
+        cut = h.Ui.Render<P.Schedule>();
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".minevo-err")));
+        Assert.DoesNotContain("لا جدول بعد", cut.Markup);
     }
 
     [Fact]

@@ -79,16 +79,21 @@ public class Home : ComponentBase
                 // never see null.
                 _events = day.Events?.ToList() ?? new List<ChildDayEventDto>();
             }
-            catch { _events = new(); }
+            catch (Exception ex) { _events = new(); _error = ex.Message; }
             // Takes the first entry-like event and the last exit-like event. An event counts if
             // its Type matches case-insensitively or its Title contains the Arabic keyword, so
             // both English type codes and Arabic titles are recognised.
             var ent = _events.FirstOrDefault(e => e.Type.Contains("Enter", StringComparison.OrdinalIgnoreCase) || (e.Title?.Contains("دخول") ?? false));
             var ext = _events.LastOrDefault(e => e.Type.Contains("Exit", StringComparison.OrdinalIgnoreCase) || (e.Title?.Contains("خروج") ?? false));
-            // Entry with no exit means the child is present. Entry plus any exit means the child
-            // has left. No entry at all falls through to the danger state, even when an exit
-            // exists.
-            if (ent != null && ext == null)
+            // An entry after the last exit means the child came back: that exit no longer counts.
+            if (ext != null && _events.Any(e => e.OccurredAt > ext.OccurredAt && (e.Type.Contains("Enter", StringComparison.OrdinalIgnoreCase) || (e.Title?.Contains("دخول") ?? false))))
+                ext = null;
+            // A failed load says so. Entry with no exit means the child is present. Entry plus a
+            // later exit means the child has left. No entry at all falls through to the danger
+            // state, even when an exit exists.
+            if (_error != null)
+            { _statusCss = "danger"; _statusTitle = "تعذّر تحميل حضور اليوم"; _statusSub = ""; }
+            else if (ent != null && ext == null)
             { _statusCss = ""; _statusTitle = $"{Child.DisplayName} موجود في المدرسة"; _statusSub = $"دخل {(ent.Title?.Contains("قسم") == true ? "القسم" : "المدرسة")} {ent.OccurredAt.ToLocalTime():HH:mm}"; }
             else if (ent != null && ext != null)
             { _statusCss = "warn"; _statusTitle = $"{Child.DisplayName} غادر المدرسة"; _statusSub = $"آخر تحديث {ext.OccurredAt.ToLocalTime():HH:mm}"; }
@@ -129,7 +134,7 @@ public class Home : ComponentBase
                 // before undated.
                 _hw = hwList.OrderBy(h => h.DueOn ?? DateOnly.MaxValue).FirstOrDefault();
             }
-            catch { }
+            catch (Exception ex) { _error = ex.Message; }
 
             // النشاطات
             _activityCount = _events.Count(e => e.Type.Contains("Activ", StringComparison.OrdinalIgnoreCase) || (e.Title?.Contains("نشاط") ?? false));
@@ -386,8 +391,8 @@ public class Home : ComponentBase
         b.CloseElement();
         b.CloseElement();
 
-        // Set only when the outer try fails. Per-section failures are swallowed and never reach
-        // this banner.
+        // Set when the outer try, today's attendance or the homework fails. The other per-section
+        // failures are swallowed and never reach this banner.
         if (!string.IsNullOrEmpty(_error))
         {
             b.OpenElement(126, "div");

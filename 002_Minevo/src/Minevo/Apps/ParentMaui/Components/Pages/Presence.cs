@@ -11,8 +11,8 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
     {
         #pragma warning disable 1998
         /// <summary>
-        /// Renders one of three states: a loading placeholder, the checked-in view with today's
-        /// events, or the not-checked-in view with a link to chat. Sequence numbers are fixed per
+        /// Renders one of four states: a loading placeholder, the load error, the checked-in view
+        /// with today's events, or the not-checked-in view with a link to chat. Sequence numbers are fixed per
         /// source position because Blazor diffs the tree by them, so they repeat inside loops and
         /// must not be computed.
         /// </summary>
@@ -39,6 +39,13 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
             if (_loading)
             {
                 __builder.AddMarkupContent(11, "<div class=\"minevo-empty\">...</div>");
+            }
+            else if (!string.IsNullOrEmpty(_error))
+            {
+                __builder.OpenElement(55, "div");
+                __builder.AddAttribute(56, "class", "minevo-err");
+                __builder.AddContent(57, _error);
+                __builder.CloseElement();
             }
             else if (_present)
             {
@@ -95,8 +102,6 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
             }
             else
             {
-                // Also reached when loading fails, because the catch in OnInitializedAsync sets
-                // _present to false. A network error therefore looks the same as an absence.
                 __builder.OpenElement(41, "div");
                 __builder.AddAttribute(42, "class", "minevo-status danger");
                 __builder.AddMarkupContent(43, "<span class=\"dot\"></span>");

@@ -16,6 +16,7 @@ public partial class Presence
     private string _lastUpdate = "—";
     private string _schoolName = "المدرسة";
     private List<(string Title, string Time)> _rows = new();
+    private string? _error;
 
     protected override async Task OnInitializedAsync()
     {
@@ -50,17 +51,17 @@ public partial class Presence
                 _rows.Add((e.Title, e.OccurredAt.ToLocalTime().ToString("HH:mm")));
 
             // The child counts as present if any event's Type contains "Enter" (case-insensitive)
-            // or its Title contains the Arabic check-in word. A null Type or Title throws here and
-            // lands in the catch.
-            var entry = events.FirstOrDefault(e => e.Type.Contains("Enter", StringComparison.OrdinalIgnoreCase)
-                                                || e.Title.Contains("دخول"));
+            // or its Title contains the Arabic check-in word. A null Type or Title matches nothing.
+            var entry = events.FirstOrDefault(e => (e.Type?.Contains("Enter", StringComparison.OrdinalIgnoreCase) ?? false)
+                                                || (e.Title?.Contains("دخول") ?? false));
             _present = entry is not null;
             _lastUpdate = events.LastOrDefault()?.OccurredAt.ToLocalTime().ToString("HH:mm") ?? "—";
         }
-        catch
+        catch (Exception ex)
         {
-            // Any failure shows the not-checked-in state instead of an error.
+            // A failure shows the error instead of the not-checked-in state.
             _present = false;
+            _error = ex.Message;
         }
         finally
         {

@@ -36,6 +36,13 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
             {
                 __builder.AddMarkupContent(12, "<div class=\"minevo-empty\">...</div>");
             }
+            else if (!string.IsNullOrEmpty(_error))
+            {
+                __builder.OpenElement(39, "div");
+                __builder.AddAttribute(40, "class", "minevo-err");
+                __builder.AddContent(41, _error);
+                __builder.CloseElement();
+            }
             else if (_weeks.Count == 0)
             {
                 __builder.AddMarkupContent(13, "<div class=\"minevo-card\"><div class=\"minevo-empty\">لا جدول بعد</div></div>");

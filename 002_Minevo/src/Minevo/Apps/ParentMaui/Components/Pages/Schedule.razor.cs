@@ -13,6 +13,7 @@ public partial class Schedule
 
     private bool _loading = true;
     private List<WeekView> _weeks = new();
+    private string? _error;
 
     /// <summary>
     /// One card in the view. ByDay is keyed by the DayOfWeek index used by DayName, where 0 is
@@ -52,9 +53,10 @@ public partial class Schedule
             var slots = r?.Slots ?? new List<ScheduleSlotDto>();
             _weeks = SplitWeeks(slots);
         }
-        catch
+        catch (Exception ex)
         {
             _weeks = new();
+            _error = ex.Message;
         }
         finally
         {
