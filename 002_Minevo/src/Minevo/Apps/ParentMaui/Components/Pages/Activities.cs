@@ -18,6 +18,7 @@ public class Activities : ComponentBase
 
     private bool _loading = true;
     private List<ChildDayEventDto> _items = new();
+    private string? _error;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -42,6 +43,13 @@ public class Activities : ComponentBase
         if (_loading)
         {
             builder.AddMarkupContent(12, "<div class=\"minevo-empty\">...</div>");
+        }
+        else if (!string.IsNullOrEmpty(_error))
+        {
+            builder.OpenElement(28, "div");
+            builder.AddAttribute(29, "class", "minevo-err");
+            builder.AddContent(30, _error);
+            builder.CloseElement();
         }
         else if (_items.Count == 0)
         {
@@ -90,11 +98,11 @@ public class Activities : ComponentBase
             var d = await Api.GetChildDayAsync(Child.ChildId!.Value, DateOnly.FromDateTime(DateTime.Today));
             // The match ignores case and works on substrings, so any type containing "Enter" or
             // "Exit" anywhere is dropped. A null Type would throw here and end up in the catch
-            // below.
+            // below, which shows the error.
             _items = (d.Events ?? new()).Where(e => !e.Type.Contains("Enter", StringComparison.OrdinalIgnoreCase)
                 && !e.Type.Contains("Exit", StringComparison.OrdinalIgnoreCase)).ToList();
         }
-        catch { _items = new(); }
+        catch (Exception ex) { _items = new(); _error = ex.Message; }
         finally { _loading = false; }
     }
 }

@@ -171,7 +171,7 @@ public class Appointments : ComponentBase
     private async Task Send()
     {
         if (Child.ChildId is null) return;
-        _busy = true; _error = null;
+        _busy = true; _ok = _error = null;
         try
         {
             await Api.CreateMeetingAsync(Child.ChildId.Value,

@@ -16,6 +16,7 @@ public class Chat : ComponentBase
 
     private List<NotebookInboxItemDto> _inbox = new();
     private int _notifCount;
+    private string? _error;
 
     protected override void BuildRenderTree(RenderTreeBuilder b)
     {
@@ -80,6 +81,13 @@ public class Chat : ComponentBase
             }
         }
         b.CloseElement();
+        if (!string.IsNullOrEmpty(_error))
+        {
+            b.OpenElement(46, "div");
+            b.AddAttribute(47, "class", "minevo-err");
+            b.AddContent(48, _error);
+            b.CloseElement();
+        }
         b.AddMarkupContent(34, "\r\n\r\n    ");
 
         b.OpenElement(35, "button");
@@ -107,7 +115,7 @@ public class Chat : ComponentBase
         if (!Child.HasChild) { Nav.NavigateTo("/select-child"); return; }
 
         try { _inbox = await Api.GetNotebookInboxAsync() ?? new(); }
-        catch { _inbox = new(); }
+        catch (Exception ex) { _inbox = new(); _error = ex.Message; }
         // fallback للطفل الحالي إن لم يكن له محادثات
         if (_inbox.Count == 0 && Child.ChildId is Guid id)
             _inbox = new() { new NotebookInboxItemDto(

@@ -166,9 +166,10 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
                 var n = await Api.GetNotebookAsync(Id);
                 _notes = n ?? new();
             }
-            catch
+            catch (Exception ex)
             {
                 _notes = new();
+                _error = ex.Message;
             }
         }
 
@@ -179,7 +180,7 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
             // While _busy is true the send button is disabled. The finally block clears it on
             // success and failure alike.
             _busy = true;
-            _error = null;
+            _ok = _error = null;
             try
             {
                 await Api.SendNotebookAsync(Id, "رد ولي الأمر", _reply.Trim(), false, _to);

@@ -10,6 +10,7 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
         [Inject] protected ITokenStore Tokens { get; set; } = default!;
         [Inject] protected MinevoApiClient Api { get; set; } = default!;
         private List<NotificationDto> _list = new();
+        private string? _error;
 
         protected override async Task OnInitializedAsync()
         {
@@ -20,7 +21,7 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
                 var all = await Api.GetMyNotificationsAsync();
                 _list = all ?? new();
             }
-            catch { _list = new(); }
+            catch (Exception ex) { _list = new(); _error = ex.Message; }
         }
 
         /// <summary>فاتح الإشعار حسب نوعه داخل التطبيق (بدون Not Found).</summary>
