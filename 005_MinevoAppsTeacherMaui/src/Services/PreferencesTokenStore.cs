@@ -34,6 +34,9 @@ public sealed class PreferencesTokenStore : ITokenStore
         // All three keys are removed so that no stale profile outlives the tokens.
         SecureStorage.Default.Remove(Access);
         SecureStorage.Default.Remove(Refresh);
+        // A plain copy left in Preferences by an earlier version goes too.
+        Preferences.Default.Remove(Access);
+        Preferences.Default.Remove(Refresh);
         Preferences.Default.Remove(Me);
         return Task.CompletedTask;
     }
