@@ -185,6 +185,10 @@ public sealed class TeacherAttendanceTests
         file.WaitForAssertion(() => Assert.Contains("STU-3001", file.Markup), Wait);
         Tap(file, "رسالة للولي");
         Assert.EndsWith($"/messages/{p["أمينة"]}", h.Nav.Uri);
+
+        await h.School.DisposeAsync();   // a failed pupil load is shown, the page stays
+        var down = h.Ui.Render<Students>();
+        down.WaitForAssertion(() => Assert.NotEmpty(down.Find(".minevo-err").TextContent), Wait);
     }
 
     [Fact]

@@ -138,7 +138,10 @@ public class Students : ComponentBase
         }
         // The selected class must be loaded before HasClass and ClassId are read below.
         ClassCtx.Load();
-        var all = await Api.GetStudentsAsync() ?? [];
+        List<StudentDto> all;
+        // A failed pupil load shows its error instead of ending the page.
+        try { all = await Api.GetStudentsAsync() ?? []; }
+        catch (Exception ex) { _error = ex.Message; return; }
         // Students with no ClassRoomId are kept alongside the selected class's own students.
         _students = ClassCtx.HasClass
             ? all.Where(s => s.ClassRoomId == ClassCtx.ClassId || s.ClassRoomId == null).ToList()
