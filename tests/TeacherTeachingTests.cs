@@ -293,5 +293,10 @@ public class TeacherTeachingTests
         cut.WaitForAssertion(() => Assert.Contains("تم الاعتماد", cut.Markup));
         Assert.Equal("Approved", cut.Find(".minevo-badge").TextContent);
         Assert.Contains(await h.Api.GetHomeworkAsync(), x => x.Title == "نشاط الجمع");
+
+        await cut.Find(".minevo-field input").ChangeAsync(new() { Value = "نشاط الجمع 2" });   // the server refuses edits of an approved draft
+        await Btn(cut, "اعتماد").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Contains("اعتُمدت هذه المسودة من قبل", cut.Find(".minevo-err").TextContent));
+        Assert.Equal("نشاط الجمع 2", cut.Find(".minevo-field input").GetAttribute("value"));
     }
 }

@@ -43,10 +43,10 @@ public class AiActivity : ComponentBase
             _lessons = new();
         }
         // One more attempt when the first call failed or returned nothing. A second failure keeps
-        // whatever list is already there.
+        // whatever list is already there and the first error; a success clears that error.
         if (_lessons.Count == 0)
         {
-            try { _lessons = await Api.GetCurriculumLibraryAsync("2026-2027") ?? new(); } catch { /* تُركت القائمة المتوفّرة */ }
+            try { _lessons = await Api.GetCurriculumLibraryAsync("2026-2027") ?? new(); _error = null; } catch { /* تُركت القائمة المتوفّرة */ }
         }
         // The first lesson is preselected, so Generate works without the teacher touching the
         // dropdown.
@@ -384,11 +384,12 @@ public class AiActivity : ComponentBase
     {
         if (_draft is null) return;
         // SaveEdits puts its own failures in _error and never throws, so control always comes back
-        // here. Saving first sends the teacher's latest edits to the server before approval.
+        // here. Saving first sends the teacher's latest edits to the server before approval; a
+        // failed save stops here with its error, so the older server copy is not approved.
         await SaveEdits();                      // اعتماد مسودة محفوظة المعلم
         // Checked again because the await gives Reset (whose button is never disabled) a chance to
         // clear the draft.
-        if (_draft is null) return;
+        if (_draft is null || _error is not null) return;
         _busy = true; _error = null;
         try
         {
