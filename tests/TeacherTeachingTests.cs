@@ -30,6 +30,13 @@ public class TeacherTeachingTests
         await using var h = await Teacher();
         var sched = await h.Api.GetChildScheduleAsync(await PupilId(h, "أمينة"));
         var today = sched!.Slots.Where(x => x.DayOfWeek == (int)DateTime.Today.DayOfWeek).OrderBy(x => x.StartsAt).ToList();
+        var ctx = h.Get<SelectedClassContext>();
+        var cls = (await h.Api.GetClassesAsync())[0];
+        ctx.Select(cls with { Id = Guid.NewGuid(), Name = "السنة الثالثة ب" });     // a class with no pupils yet shows no other class's lessons
+        var none = h.Ui.Render<Classes>();
+        none.WaitForState(() => none.RenderCount >= 2);
+        Assert.Empty(none.FindAll(".minevo-row"));
+        ctx.Select(cls);
         var cut = h.Ui.Render<Classes>();
         if (today.Count == 0)
         {

@@ -20,6 +20,7 @@ public class Classes : ComponentBase
     [Inject] private MinevoApiClient Api { get; set; } = default!;
 
     private List<ScheduleSlotDto> _slots = new();
+    private string? _error;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -76,6 +77,13 @@ public class Classes : ComponentBase
             }
         }
         builder.CloseElement();
+        if (_error is not null)
+        {
+            builder.OpenElement(35, "div");
+            builder.AddAttribute(36, "class", "minevo-err");
+            builder.AddContent(37, _error);
+            builder.CloseElement();
+        }
         builder.AddMarkupContent(30, "\r\n    ");
 
         builder.OpenElement(31, "button");
@@ -102,9 +110,9 @@ public class Classes : ComponentBase
         try
         {
             var students = await Api.GetStudentsAsync() ?? new();
-            // Falls back to the first pupil when none is in the selected class, so the schedule
-            // can belong to another class.
-            var s = students.FirstOrDefault(x => x.ClassRoomId == ClassCtx.ClassId) ?? students.FirstOrDefault();
+            // Falls back to the first pupil only when no class is selected, so the schedule shown
+            // under a selected class's name is that class's own.
+            var s = students.FirstOrDefault(x => x.ClassRoomId == ClassCtx.ClassId) ?? (ClassCtx.HasClass ? null : students.FirstOrDefault());
             if (s != null)
             {
                 // The timetable is read through one pupil's schedule, so a class with no pupils
@@ -116,6 +124,6 @@ public class Classes : ComponentBase
                 _slots = (sched?.Slots ?? new()).Where(x => x.DayOfWeek == dow).OrderBy(x => x.StartsAt).ToList();
             }
         }
-        catch { _slots = new(); }
+        catch { _slots = new(); _error = "تعذّر تحميل الحصص"; }
     }
 }
