@@ -91,6 +91,13 @@ public class TeacherTeachingTests
         Assert.Equal(40, cut.FindAll("button.journal-cell").Count);
         Assert.Equal(today.DayOfWeek is not (DayOfWeek.Friday or DayOfWeek.Saturday), cut.Markup.Contains("حصص اليوم"));
 
+        await h.School.DisposeAsync();                  // the types list and next week fail to load: an error shows, the grid stays on this week
+        await Btn(cut, "أنواع الحصص").ClickAsync(new());
+        Assert.NotEmpty(cut.Find(".minevo-err").TextContent);
+        await Btn(cut, "›").ClickAsync(new());
+        Week(sunday);
+        await h.School.StartAsync();
+
         await Btn(cut, "›").ClickAsync(new());
         var next = sunday.AddDays(7);
         Week(next);

@@ -159,9 +159,9 @@ public class Journal : ComponentBase
             builder.AddMarkupContent(68, "<th>حصة</th>");
             foreach (var day in WeekDays)
             {
-                // _weekStart is always a Sunday and Sunday is 0, so adding the enum value gives
-                // the column's date. For example, Thursday (4) is _weekStart plus 4 days.
-                var date = _weekStart.AddDays((int)day);
+                // The loaded week always starts on a Sunday and Sunday is 0, so adding the enum
+                // value gives the column's date. For example, Thursday (4) is the start plus 4 days.
+                var date = _week.WeekStart.AddDays((int)day);
                 builder.OpenElement(69, "th");
                 builder.AddContent(70, DayName(day));
                 builder.AddMarkupContent(71, "<br>");
@@ -189,7 +189,7 @@ public class Journal : ComponentBase
                 builder.CloseElement();
                 foreach (var dow in WeekDays)
                 {
-                    var cal = _weekStart.AddDays((int)dow);
+                    var cal = _week.WeekStart.AddDays((int)dow);
                     var slot = FindSlot(period, cal);
                     // A missing slot is treated as the "Empty" code. This drives both the "+ add"
                     // placeholder and the sess-empty style chosen by SessionCss.
@@ -423,13 +423,17 @@ public class Journal : ComponentBase
     private async Task Load()
     {
         _loading = true;
+        var start = _weekStart;
         try
         {
             _sessionTypes = await Api.GetSessionTypesAsync();
             // The three calls run in sequence. If a later one throws, the earlier fields already
             // hold new data and the rest keep their previous values. On the first load a failure
             // leaves _week null, and the page shows the load-failure message.
-            _week = await Api.GetJournalWeekAsync(_weekStart);
+            var week = await Api.GetJournalWeekAsync(start);
+            // An arrow tapped meanwhile asked for another week, which its own load shows.
+            if (start != _weekStart) return;
+            _week = week;
             // Always fetches the real current day, whatever week is being browsed, so the today
             // card does not follow the arrows.
             _today = await Api.GetJournalDayPlanAsync(DateOnly.FromDateTime(DateTime.Today));
@@ -440,6 +444,9 @@ public class Journal : ComponentBase
         catch (Exception ex)
         {
             _error = ex.Message;
+            // The grid stays on the week it shows, so its dates, its slots and the next arrow tap
+            // agree.
+            if (start == _weekStart && _week is not null) _weekStart = _week.WeekStart;
         }
         finally
         {
@@ -510,9 +517,16 @@ public class Journal : ComponentBase
     private async Task OpenSessionTypes()
     {
         // Session types are refetched on every open so the list is current. This also replaces the
-        // list used by the slot editor's type select.
-        _sessionTypes = await Api.GetSessionTypesAsync();
-        _typesOpen = true;
+        // list used by the slot editor's type select. A failed fetch shows its error instead.
+        try
+        {
+            _sessionTypes = await Api.GetSessionTypesAsync();
+            _typesOpen = true;
+        }
+        catch (Exception ex)
+        {
+            _error = ex.Message;
+        }
     }
 
     private async Task AddSessionType()
