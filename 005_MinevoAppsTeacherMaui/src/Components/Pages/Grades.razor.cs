@@ -138,8 +138,8 @@ public class Grades : ComponentBase
                 // Invariant culture keeps the decimal point a dot, which the number input needs,
                 // e.g. 12.5 rather than 12,5.
                 builder.AddAttribute(60, "value", FmtIn(row.QuizScore));
-                // Only the changed field is passed; SaveRow takes the other score from the row as
-                // last loaded.
+                // Only the changed field is passed; SaveRow takes the other score from the book's
+                // current row for this pupil.
                 builder.AddAttribute(61, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SaveRow(row, ParseDec(e), null)));
                 builder.CloseElement();
                 builder.CloseElement();
@@ -250,12 +250,17 @@ public class Grades : ComponentBase
         _error = null;
         try
         {
+            // The rendered row can be older than the book: an earlier save of this pupil may not
+            // have reloaded yet, so the current row is read and given the scores sent here.
+            var i = _book?.Rows.FindIndex(r => r.StudentId == row.StudentId) ?? -1;
+            if (i >= 0) row = _book!.Rows[i];
             var q = quiz ?? row.QuizScore;
             var e = exam ?? row.ExamScore;
             // The row's stored scores are clamped too, so a value outside 0 to 20 from the server
             // is pulled into range when saved.
             if (q != null) q = Math.Clamp(q!.Value, 0, 20);
             if (e != null) e = Math.Clamp(e!.Value, 0, 20);
+            if (i >= 0) _book!.Rows[i] = row with { QuizScore = q, ExamScore = e };
             // The last argument is always null here.
             await Api.UpsertGradeEntryAsync(ClassCtx.ClassId!.Value, row.StudentId, q, e, null);
             _msg = "تم الحفظ";
