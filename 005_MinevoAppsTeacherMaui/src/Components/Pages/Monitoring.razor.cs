@@ -351,6 +351,7 @@ public class Monitoring : ComponentBase
             // The fresh board holds new row objects, so the student is looked up again by id. If
             // the student is absent, _picked becomes null and the modal closes.
             _picked = _board?.Students.FirstOrDefault(s => s.StudentId == sid);
+            _error = null;
         }
         catch (Exception ex)
         {

@@ -324,6 +324,7 @@ public class MonitoringSettings : ComponentBase
         {
             await Api.SaveMonitoringSettingsAsync(new ContinuousMonitoringSettingsDto(_baseMark, _maxMark, _coef, _c03, _c47, _c811, _c12));
             _msg = "تم حفظ الإعدادات";
+            _error = null;
         }
         catch (Exception ex) { _error = ex.Message; }
     }
@@ -347,6 +348,7 @@ public class MonitoringSettings : ComponentBase
             _itemOpen = false;
             _msg = "تم حفظ البند";
             _items = await Api.GetMonitoringItemsAsync();
+            _error = null;
         }
         catch (Exception ex) { _error = ex.Message; }
     }
@@ -360,6 +362,7 @@ public class MonitoringSettings : ComponentBase
             _itemOpen = false;
             _items = await Api.GetMonitoringItemsAsync();
             _msg = "تم الحذف";
+            _error = null;
         }
         catch (Exception ex) { _error = ex.Message; }
     }
