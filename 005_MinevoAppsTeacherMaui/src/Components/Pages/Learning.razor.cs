@@ -23,6 +23,13 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages
             {
                 __builder.AddMarkupContent(8, "<div class=\"minevo-empty\" style=\"padding:12px\">جاري التحميل...</div>");
             }
+            else if (_error != null)
+            {
+                __builder.OpenElement(33, "div");
+                __builder.AddAttribute(34, "class", "minevo-err");
+                __builder.AddContent(35, _error);
+                __builder.CloseElement();
+            }
             else if (_rows.Count == 0)
             {
                 __builder.AddMarkupContent(9, "<div class=\"minevo-empty\" style=\"padding:12px\">لا اقتراحات بعد — افتح ملف تلميذ واطلب تحليلاً</div>\r\n            ");
@@ -124,6 +131,7 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages
     /// before any data arrives.
     /// </summary>
     private bool _loading = true;
+    private string? _error;
 
     protected override async System.Threading.Tasks.Task OnInitializedAsync()
     {
@@ -167,7 +175,7 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages
                 catch { /* ignore timeouts per student */ }
             }
         }
-        catch { }
+        catch { _error = "تعذّر تحميل التلاميذ"; }
         finally { _loading = false; }
     }
 
