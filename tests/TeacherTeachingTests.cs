@@ -30,6 +30,13 @@ public class TeacherTeachingTests
         await using var h = await Teacher();
         var sched = await h.Api.GetChildScheduleAsync(await PupilId(h, "أمينة"));
         var today = sched!.Slots.Where(x => x.DayOfWeek == (int)DateTime.Today.DayOfWeek).OrderBy(x => x.StartsAt).ToList();
+        var ctx = h.Get<SelectedClassContext>();
+        var cls = (await h.Api.GetClassesAsync())[0];
+        ctx.Select(cls with { Id = Guid.NewGuid(), Name = "السنة الثالثة ب" });     // a class with no pupils yet shows no other class's lessons
+        var none = h.Ui.Render<Classes>();
+        none.WaitForState(() => none.RenderCount >= 2);
+        Assert.Empty(none.FindAll(".minevo-row"));
+        ctx.Select(cls);
         var cut = h.Ui.Render<Classes>();
         if (today.Count == 0)
         {
@@ -83,6 +90,13 @@ public class TeacherTeachingTests
         Week(sunday);
         Assert.Equal(40, cut.FindAll("button.journal-cell").Count);
         Assert.Equal(today.DayOfWeek is not (DayOfWeek.Friday or DayOfWeek.Saturday), cut.Markup.Contains("حصص اليوم"));
+
+        await h.School.DisposeAsync();                  // the types list and next week fail to load: an error shows, the grid stays on this week
+        await Btn(cut, "أنواع الحصص").ClickAsync(new());
+        Assert.NotEmpty(cut.Find(".minevo-err").TextContent);
+        await Btn(cut, "›").ClickAsync(new());
+        Week(sunday);
+        await h.School.StartAsync();
 
         await Btn(cut, "›").ClickAsync(new());
         var next = sunday.AddDays(7);
@@ -293,5 +307,10 @@ public class TeacherTeachingTests
         cut.WaitForAssertion(() => Assert.Contains("تم الاعتماد", cut.Markup));
         Assert.Equal("Approved", cut.Find(".minevo-badge").TextContent);
         Assert.Contains(await h.Api.GetHomeworkAsync(), x => x.Title == "نشاط الجمع");
+
+        await cut.Find(".minevo-field input").ChangeAsync(new() { Value = "نشاط الجمع 2" });   // the server refuses edits of an approved draft
+        await Btn(cut, "اعتماد").ClickAsync(new());
+        cut.WaitForAssertion(() => Assert.Contains("اعتُمدت هذه المسودة من قبل", cut.Find(".minevo-err").TextContent));
+        Assert.Equal("نشاط الجمع 2", cut.Find(".minevo-field input").GetAttribute("value"));
     }
 }
