@@ -312,5 +312,6 @@ public class TeacherTeachingTests
         await Btn(cut, "اعتماد").ClickAsync(new());
         cut.WaitForAssertion(() => Assert.Contains("اعتُمدت هذه المسودة من قبل", cut.Find(".minevo-err").TextContent));
         Assert.Equal("نشاط الجمع 2", cut.Find(".minevo-field input").GetAttribute("value"));
+        Assert.DoesNotContain("تم الاعتماد", cut.Markup);
     }
 }

@@ -365,7 +365,7 @@ public class AiActivity : ComponentBase
     private async Task SaveEdits()
     {
         if (_draft is null) return;
-        _busy = true; _error = null;
+        _busy = true; _error = _msg = null;
         try
         {
             // Every question sent carries a non-empty id. Rows that arrived with Guid.Empty get a
