@@ -25,9 +25,9 @@ public class StudentFileView : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         // Until a student record is loaded only this placeholder renders. It shows the last load
-        // error if there is one, otherwise the loading text. No section below runs while _s is
+        // error if there is one, otherwise the loading text. No section below runs while _student is
         // null.
-        if (_s is null)
+        if (_student is null)
         {
             __builder.OpenElement(0, "div");
             __builder.AddAttribute(1, "class", "minevo-empty");
@@ -64,16 +64,16 @@ public class StudentFileView : ComponentBase
         __builder.OpenElement(15, "h1");
         __builder.AddAttribute(16, "class", "minevo-hello");
         __builder.AddAttribute(17, "style", "margin:0");
-        __builder.AddContent(18, _s.FirstName);
+        __builder.AddContent(18, _student.FirstName);
         __builder.AddContent(19, " ");
-        __builder.AddContent(20, _s.LastName);
+        __builder.AddContent(20, _student.LastName);
         __builder.CloseElement();
         __builder.AddMarkupContent(21, "\r\n            ");
         __builder.OpenElement(22, "p");
         __builder.AddAttribute(23, "class", "minevo-sub");
-        __builder.AddContent(24, GradeLabel(_s.GradeLevel));
+        __builder.AddContent(24, GradeLabel(_student.GradeLevel));
         __builder.AddMarkupContent(25, " · ");
-        __builder.AddContent(26, _s.ClassName ?? "غير معيّن");
+        __builder.AddContent(26, _student.ClassName ?? "غير معيّن");
         __builder.CloseElement();
         __builder.CloseElement();
         __builder.CloseElement();
@@ -85,21 +85,21 @@ public class StudentFileView : ComponentBase
         __builder.OpenElement(31, "b");
         // The birth date uses a fixed day/month/year pattern regardless of culture, for example
         // 07/03/2019.
-        __builder.AddContent(32, _s.DateOfBirth.ToString("dd/MM/yyyy"));
+        __builder.AddContent(32, _student.DateOfBirth.ToString("dd/MM/yyyy"));
         __builder.CloseElement();
         __builder.CloseElement();
         __builder.AddMarkupContent(33, "\r\n        ");
         __builder.OpenElement(34, "div");
         __builder.AddMarkupContent(35, "<label>الفوج</label>");
         __builder.OpenElement(36, "b");
-        __builder.AddContent(37, _s.ClassName ?? "—");
+        __builder.AddContent(37, _student.ClassName ?? "—");
         __builder.CloseElement();
         __builder.CloseElement();
         __builder.AddMarkupContent(38, "\r\n        ");
         __builder.OpenElement(39, "div");
         __builder.AddMarkupContent(40, "<label>المستوى</label>");
         __builder.OpenElement(41, "b");
-        __builder.AddContent(42, GradeLabel(_s.GradeLevel));
+        __builder.AddContent(42, GradeLabel(_student.GradeLevel));
         __builder.CloseElement();
         __builder.CloseElement();
         __builder.AddMarkupContent(43, "\r\n        ");
@@ -107,7 +107,7 @@ public class StudentFileView : ComponentBase
         __builder.AddMarkupContent(45, "<label>QR</label>");
         __builder.OpenElement(46, "b");
         __builder.AddAttribute(47, "style", "font-size:.78rem");
-        __builder.AddContent(48, _s.QrCode);
+        __builder.AddContent(48, _student.QrCode);
         __builder.CloseElement();
         __builder.CloseElement();
         __builder.CloseElement();
@@ -167,7 +167,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(86, "class", "row");
             __builder.AddMarkupContent(87, "<span>الاسم</span>");
             __builder.OpenElement(88, "strong");
-            __builder.AddContent(89, _s.FirstName);
+            __builder.AddContent(89, _student.FirstName);
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(90, "\r\n                ");
@@ -175,7 +175,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(92, "class", "row");
             __builder.AddMarkupContent(93, "<span>العائلة</span>");
             __builder.OpenElement(94, "strong");
-            __builder.AddContent(95, _s.LastName);
+            __builder.AddContent(95, _student.LastName);
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(96, "\r\n                ");
@@ -183,7 +183,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(98, "class", "row");
             __builder.AddMarkupContent(99, "<span>المفضّل</span>");
             __builder.OpenElement(100, "strong");
-            __builder.AddContent(101, _s.PreferredName ?? "—");
+            __builder.AddContent(101, _student.PreferredName ?? "—");
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(102, "\r\n                ");
@@ -191,7 +191,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(104, "class", "row");
             __builder.AddMarkupContent(105, "<span>الجنس</span>");
             __builder.OpenElement(106, "strong");
-            __builder.AddContent(107, _s.Gender ?? "—");
+            __builder.AddContent(107, _student.Gender ?? "—");
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(108, "\r\n                ");
@@ -199,7 +199,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(110, "class", "row");
             __builder.AddMarkupContent(111, "<span>الهاتف للطوارئ</span>");
             __builder.OpenElement(112, "strong");
-            __builder.AddContent(113, _s.EmergencyPhone ?? "—");
+            __builder.AddContent(113, _student.EmergencyPhone ?? "—");
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.CloseElement();
@@ -296,7 +296,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(156, "class", "row");
             __builder.AddMarkupContent(157, "<span>حساسية</span>");
             __builder.OpenElement(158, "strong");
-            __builder.AddContent(159, _s.Allergies ?? "—");
+            __builder.AddContent(159, _student.Allergies ?? "—");
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(160, "\r\n                ");
@@ -304,7 +304,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(162, "class", "row");
             __builder.AddMarkupContent(163, "<span>ملاحظات</span>");
             __builder.OpenElement(164, "strong");
-            __builder.AddContent(165, _s.MedicalNotes ?? "لا توجد");
+            __builder.AddContent(165, _student.MedicalNotes ?? "لا توجد");
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.AddMarkupContent(166, "\r\n                ");
@@ -312,7 +312,7 @@ public class StudentFileView : ComponentBase
             __builder.AddAttribute(168, "class", "row");
             __builder.AddMarkupContent(169, "<span>طوارئ</span>");
             __builder.OpenElement(170, "strong");
-            __builder.AddContent(171, _s.EmergencyPhone ?? "—");
+            __builder.AddContent(171, _student.EmergencyPhone ?? "—");
             __builder.CloseElement();
             __builder.CloseElement();
             __builder.CloseElement();
@@ -353,7 +353,7 @@ public class StudentFileView : ComponentBase
             __builder.AddMarkupContent(189, "<h2>بطاقة QR</h2>\r\n            ");
             __builder.OpenElement(190, "code");
             __builder.AddAttribute(191, "style", "font-size:1.1rem;font-weight:900");
-            __builder.AddContent(192, _s.QrCode);
+            __builder.AddContent(192, _student.QrCode);
             __builder.CloseElement();
             __builder.AddMarkupContent(193, "\r\n            ");
             __builder.AddMarkupContent(194, "<p class=\"hint\">رمز فريد للمسح عند الحضور والمطعم</p>");
@@ -419,39 +419,38 @@ public class StudentFileView : ComponentBase
     protected override async Task OnParametersSetAsync()
     {
         // The same student id with a loaded record skips the reload. A failed or not-found load
-        // leaves _s null, so the next parameter set tries again.
-        if (_loaded == StudentId && _s is not null) return;
+        // leaves _student null, so the next parameter set tries again.
+        if (_loaded == StudentId && _student is not null) return;
         _loaded = StudentId;
-        // Nulling _s first brings back the placeholder while the fetches below are pending.
-        _s = null;
+        // Nulling _student first brings back the placeholder while the fetches below are pending.
+        _student = null;
         try
         {
             // The whole student list is fetched and filtered here by id. A null list counts as
             // empty and leads to the not-found message.
             var all = await Api.GetStudentsAsync() ?? new List<StudentDto>();
-            _s = all.FirstOrDefault(x => x.Id == StudentId);
-            if (_s is null) { _error = "التلميذ غير موجود"; return; }
+            _student = all.FirstOrDefault(x => x.Id == StudentId);
+            if (_student is null) { _error = "التلميذ غير موجود"; return; }
             // The empty string forces string concatenation. Without it, adding the two chars would
             // produce an integer sum. For example, "amina" and "benali" give "AB".
-            _initials = (_s.FirstName.FirstOrDefault() +
-                "" + _s.LastName.FirstOrDefault()).ToUpperInvariant();
+            _initials = (_student.FirstName.FirstOrDefault() +
+                "" + _student.LastName.FirstOrDefault()).ToUpperInvariant();
                      _photo = null;
             // A failed photo fetch is swallowed so the record still renders. The URL fallback
             // below then gets its chance.
             try
             {
-                var token = await Api.GetStudentPhotoDataUrlAsync(StudentId);
-                _photo = token;
+                _photo = await Api.GetStudentPhotoDataUrlAsync(StudentId);
             }
             catch { _photo = null; }
             // The stored PhotoUrl is used only when no photo came back above. Paths containing
             // "/avatars/" are skipped so initials show instead. A path already containing "/photo"
             // is kept as is, and anything else is replaced by the student photo endpoint before
             // MediaUrl resolves it.
-            if (_photo is null && !string.IsNullOrWhiteSpace(_s.PhotoUrl)
-                && !_s.PhotoUrl.Contains("/avatars/", StringComparison.OrdinalIgnoreCase))
-                _photo = Api.MediaUrl(_s.PhotoUrl.Contains("/photo", StringComparison.OrdinalIgnoreCase)
-                    ? _s.PhotoUrl : $"/api/v1/students/{StudentId}/photo");
+            if (_photo is null && !string.IsNullOrWhiteSpace(_student.PhotoUrl)
+                && !_student.PhotoUrl.Contains("/avatars/", StringComparison.OrdinalIgnoreCase))
+                _photo = Api.MediaUrl(_student.PhotoUrl.Contains("/photo", StringComparison.OrdinalIgnoreCase)
+                    ? _student.PhotoUrl : $"/api/v1/students/{StudentId}/photo");
 // Guardians, today's events and month attendance each fail on their own. A failure leaves an empty
 // list or null, so its tab shows an empty hint and the rest of the record still renders.
 try { _guardians = await Api.GetGuardiansAsync(StudentId) ?? new(); } catch { _guardians = new(); }
@@ -463,8 +462,8 @@ try { _guardians = await Api.GetGuardiansAsync(StudentId) ?? new(); } catch { _g
         catch (Exception ex) { _error = ex.Message; }
     }
 
-    private Minevo.Apps.ApiClient.StudentDto? _s;
-    private Minevo.Apps.ApiClient.MonthAttendanceDto? _month;
+    private StudentDto? _student;
+    private MonthAttendanceDto? _month;
     private string? _error;
     private string? _photo;
     private string? _initials;
