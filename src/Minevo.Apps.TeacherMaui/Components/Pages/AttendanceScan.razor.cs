@@ -806,10 +806,8 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages {
     {
         try
         {
-            var cs = await Api.GetClassesAsync();
-            _classes = cs ?? new();
-            var st = await Api.GetStudentsAsync();
-            _students = st ?? new();
+            _classes = await Api.GetClassesAsync() ?? new();
+            _students = await Api.GetStudentsAsync() ?? new();
             if (ClassCtx.HasClass)
             {
                 _pickClass = ClassCtx.ClassId.ToString();

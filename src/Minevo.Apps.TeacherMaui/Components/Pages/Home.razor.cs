@@ -356,8 +356,7 @@ public class Home : ComponentBase
             catch { }
 
             // بروفايل المعلم (الاسم يظهر في التحيّة)
-            var me = await Api.GetMeAsync();
-            _me = me;
+            _me = await Api.GetMeAsync();
 
             // أقسام المعلم
             _classes = await Api.GetClassesAsync() ?? new();
