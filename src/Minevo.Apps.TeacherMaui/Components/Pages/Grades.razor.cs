@@ -258,8 +258,8 @@ public class Grades : ComponentBase
             var e = exam ?? row.ExamScore;
             // The row's stored scores are clamped too, so a value outside 0 to 20 from the server
             // is pulled into range when saved.
-            if (q != null) q = Math.Clamp(q!.Value, 0, 20);
-            if (e != null) e = Math.Clamp(e!.Value, 0, 20);
+            if (q != null) q = Math.Clamp(q.Value, 0, 20);
+            if (e != null) e = Math.Clamp(e.Value, 0, 20);
             if (i >= 0) _book!.Rows[i] = row with { QuizScore = q, ExamScore = e };
             // The last argument is always null here.
             await Api.UpsertGradeEntryAsync(ClassCtx.ClassId!.Value, row.StudentId, q, e, null);
