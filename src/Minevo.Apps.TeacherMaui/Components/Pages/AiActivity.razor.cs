@@ -61,9 +61,9 @@ public class AiActivity : ComponentBase
     /// </summary>
     private string _type = "Homework", _diff = "Medium", _title = "", _instr = "";
     private int _count = 5, _mins = 15;
-    private List<QEdit> _questions = new();
+    private List<EditableQuestion> _questions = new();
 
-    private sealed class QEdit
+    private sealed class EditableQuestion
     {
         public Guid Id { get; set; }
         public string Type { get; set; } = "Open";
@@ -309,7 +309,7 @@ public class AiActivity : ComponentBase
         _draft = d;
         _title = d.Title ?? "";
         _instr = d.Instructions ?? "";
-        _questions = (d.Questions ?? new()).Select(q => new QEdit
+        _questions = (d.Questions ?? new()).Select(q => new EditableQuestion
         {
             Id = q.Id,
             Type = string.IsNullOrWhiteSpace(q.Type) ? "Open" : q.Type,
@@ -359,7 +359,7 @@ public class AiActivity : ComponentBase
     /// </summary>
     private void AddQuestion()
     {
-        _questions.Add(new QEdit { Id = Guid.NewGuid(), Type = "Open", Text = "", Answer = "", Difficulty = "Medium" });
+        _questions.Add(new EditableQuestion { Id = Guid.NewGuid(), Type = "Open", Text = "", Answer = "", Difficulty = "Medium" });
     }
 
     private async Task SaveEdits()
