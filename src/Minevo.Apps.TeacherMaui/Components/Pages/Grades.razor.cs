@@ -137,10 +137,10 @@ public class Grades : ComponentBase
                 builder.AddAttribute(59, "class", "grade-in");
                 // Invariant culture keeps the decimal point a dot, which the number input needs,
                 // e.g. 12.5 rather than 12,5.
-                builder.AddAttribute(60, "value", FmtIn(row.QuizScore));
+                builder.AddAttribute(60, "value", FormatScore(row.QuizScore));
                 // Only the changed field is passed; SaveRow takes the other score from the book's
                 // current row for this pupil.
-                builder.AddAttribute(61, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SaveRow(row, ParseDec(e), null)));
+                builder.AddAttribute(61, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SaveRow(row, ParseScore(e), null)));
                 builder.CloseElement();
                 builder.CloseElement();
                 builder.AddMarkupContent(62, "\r\n                            ");
@@ -152,8 +152,8 @@ public class Grades : ComponentBase
                 builder.AddAttribute(67, "max", "20");
                 builder.AddAttribute(68, "step", "0.5");
                 builder.AddAttribute(69, "class", "grade-in");
-                builder.AddAttribute(70, "value", FmtIn(row.ExamScore));
-                builder.AddAttribute(71, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SaveRow(row, null, ParseDec(e))));
+                builder.AddAttribute(70, "value", FormatScore(row.ExamScore));
+                builder.AddAttribute(71, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SaveRow(row, null, ParseScore(e))));
                 builder.CloseElement();
                 builder.CloseElement();
                 builder.AddMarkupContent(72, "\r\n                            ");
@@ -223,13 +223,13 @@ public class Grades : ComponentBase
         finally { _loading = false; }
     }
 
-    private static string FmtIn(decimal? v) => v?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "";
+    private static string FormatScore(decimal? v) => v?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "";
 
     /// <summary>
     /// Returns null for blank or unparsable input, so clearing a box saves nothing new; the old
     /// score is kept.
     /// </summary>
-    private static decimal? ParseDec(ChangeEventArgs e)
+    private static decimal? ParseScore(ChangeEventArgs e)
     {
         var s = e.Value?.ToString();
         if (string.IsNullOrWhiteSpace(s)) return null;
