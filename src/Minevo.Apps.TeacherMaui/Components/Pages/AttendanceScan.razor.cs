@@ -447,7 +447,7 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages {
                 __builder.AddAttribute(104, "class", "st " + (
 #nullable restore
 #line 81 "Minevo.Apps.TeacherMaui/Components/Pages/AttendanceScan.razor"
-                         StCss(r.Status)
+                         StatusCss(r.Status)
 
 #line default
 #line hidden
@@ -989,7 +989,7 @@ namespace Minevo.Apps.TeacherMaui.Components.Pages {
         if (_student is not null) Nav.NavigateTo($"/students/{_student.Id}");
     }
 
-    private static string StCss(string? st) => st switch
+    private static string StatusCss(string? st) => st switch
     {
         "Present" => "ok",
         "Late" => "late",
