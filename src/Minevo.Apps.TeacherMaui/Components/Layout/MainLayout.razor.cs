@@ -20,7 +20,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable, IAsyncDispos
 
     protected override void OnInitialized()
     {
-        Nav.LocationChanged += OnLoc;
+        Nav.LocationChanged += OnLocationChanged;
         Update();
     }
 
@@ -68,7 +68,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable, IAsyncDispos
         });
     }
 
-    private void OnLoc(object? s, LocationChangedEventArgs e)
+    private void OnLocationChanged(object? s, LocationChangedEventArgs e)
     {
         Update();
         InvokeAsync(StateHasChanged);
@@ -92,7 +92,7 @@ public partial class MainLayout : LayoutComponentBase, IDisposable, IAsyncDispos
 
     public void Dispose()
     {
-        Nav.LocationChanged -= OnLoc;
+        Nav.LocationChanged -= OnLocationChanged;
         _shareRef?.Dispose();
         _shareRef = null;
     }
