@@ -16,7 +16,7 @@ public class MonitoringSettings : ComponentBase
     private bool _loading = true;
     private bool _itemOpen;
     private decimal _baseMark = 10m, _maxMark = 20m, _coef = 0.25m;
-    private decimal _c03 = 20m, _c47 = 18m, _c811 = 16m, _c12 = 14m;
+    private decimal _ceilingNeg0To3 = 20m, _ceilingNeg4To7 = 18m, _ceilingNeg8To11 = 16m, _ceilingNeg12Plus = 14m;
     private List<MonitoringItemDto> _items = new();
     private Guid? _editItemId;
     private string _itemTitle = "", _itemPos = "", _itemNeg = "";
@@ -94,8 +94,8 @@ public class MonitoringSettings : ComponentBase
             b.OpenElement(44, "input");
             b.AddAttribute(45, "type", "number");
             b.AddAttribute(46, "step", "0.5");
-            b.AddAttribute(47, "value", BindConverter.FormatValue(_c03, inv));
-            b.AddAttribute(48, "onchange", EventCallback.Factory.CreateBinder(this, v => _c03 = v, _c03, inv));
+            b.AddAttribute(47, "value", BindConverter.FormatValue(_ceilingNeg0To3, inv));
+            b.AddAttribute(48, "onchange", EventCallback.Factory.CreateBinder(this, v => _ceilingNeg0To3 = v, _ceilingNeg0To3, inv));
             b.SetUpdatesAttributeName("value");
             b.CloseElement();
             b.CloseElement();
@@ -107,8 +107,8 @@ public class MonitoringSettings : ComponentBase
             b.OpenElement(53, "input");
             b.AddAttribute(54, "type", "number");
             b.AddAttribute(55, "step", "0.5");
-            b.AddAttribute(56, "value", BindConverter.FormatValue(_c47, inv));
-            b.AddAttribute(57, "onchange", EventCallback.Factory.CreateBinder(this, v => _c47 = v, _c47, inv));
+            b.AddAttribute(56, "value", BindConverter.FormatValue(_ceilingNeg4To7, inv));
+            b.AddAttribute(57, "onchange", EventCallback.Factory.CreateBinder(this, v => _ceilingNeg4To7 = v, _ceilingNeg4To7, inv));
             b.SetUpdatesAttributeName("value");
             b.CloseElement();
             b.CloseElement();
@@ -120,8 +120,8 @@ public class MonitoringSettings : ComponentBase
             b.OpenElement(62, "input");
             b.AddAttribute(63, "type", "number");
             b.AddAttribute(64, "step", "0.5");
-            b.AddAttribute(65, "value", BindConverter.FormatValue(_c811, inv));
-            b.AddAttribute(66, "onchange", EventCallback.Factory.CreateBinder(this, v => _c811 = v, _c811, inv));
+            b.AddAttribute(65, "value", BindConverter.FormatValue(_ceilingNeg8To11, inv));
+            b.AddAttribute(66, "onchange", EventCallback.Factory.CreateBinder(this, v => _ceilingNeg8To11 = v, _ceilingNeg8To11, inv));
             b.SetUpdatesAttributeName("value");
             b.CloseElement();
             b.CloseElement();
@@ -133,8 +133,8 @@ public class MonitoringSettings : ComponentBase
             b.OpenElement(71, "input");
             b.AddAttribute(72, "type", "number");
             b.AddAttribute(73, "step", "0.5");
-            b.AddAttribute(74, "value", BindConverter.FormatValue(_c12, inv));
-            b.AddAttribute(75, "onchange", EventCallback.Factory.CreateBinder(this, v => _c12 = v, _c12, inv));
+            b.AddAttribute(74, "value", BindConverter.FormatValue(_ceilingNeg12Plus, inv));
+            b.AddAttribute(75, "onchange", EventCallback.Factory.CreateBinder(this, v => _ceilingNeg12Plus = v, _ceilingNeg12Plus, inv));
             b.SetUpdatesAttributeName("value");
             b.CloseElement();
             b.CloseElement();
@@ -308,10 +308,10 @@ public class MonitoringSettings : ComponentBase
             _baseMark = _settings.BaseMark;
             _maxMark = _settings.MaxMark;
             _coef = _settings.PointCoefficient;
-            _c03 = _settings.CeilingNeg0To3;
-            _c47 = _settings.CeilingNeg4To7;
-            _c811 = _settings.CeilingNeg8To11;
-            _c12 = _settings.CeilingNeg12Plus;
+            _ceilingNeg0To3 = _settings.CeilingNeg0To3;
+            _ceilingNeg4To7 = _settings.CeilingNeg4To7;
+            _ceilingNeg8To11 = _settings.CeilingNeg8To11;
+            _ceilingNeg12Plus = _settings.CeilingNeg12Plus;
             _items = await Api.GetMonitoringItemsAsync();
         }
         catch (Exception ex) { _error = ex.Message; }
@@ -322,7 +322,7 @@ public class MonitoringSettings : ComponentBase
     {
         try
         {
-            await Api.SaveMonitoringSettingsAsync(new ContinuousMonitoringSettingsDto(_baseMark, _maxMark, _coef, _c03, _c47, _c811, _c12));
+            await Api.SaveMonitoringSettingsAsync(new ContinuousMonitoringSettingsDto(_baseMark, _maxMark, _coef, _ceilingNeg0To3, _ceilingNeg4To7, _ceilingNeg8To11, _ceilingNeg12Plus));
             _msg = "تم حفظ الإعدادات";
             _error = null;
         }
