@@ -41,10 +41,8 @@ public class Meetings : ComponentBase
         }
         else
         {
-            foreach (var meeting in _list)
+            foreach (var item in _list)
             {
-                // Each card's buttons capture this item's Id for Reply.
-                var item = meeting;
                 builder.OpenElement(10, "div");
                 builder.AddAttribute(11, "class", "minevo-card");
 
