@@ -576,7 +576,7 @@ public class Library : ComponentBase
         {
             // The server reports whether this content was already assigned to the class. Both
             // outcomes are shown as success with different wording.
-            var (created, already) = await Api.AssignLibraryToClassAsync(
+            var (_, already) = await Api.AssignLibraryToClassAsync(
                 ClassCtx.ClassId!.Value, it.LessonId, it.ContentId);
             _ok = already
                 ? $"سبق إرسال هذا الملف إلى «{ClassCtx.ClassName}»"
