@@ -39,7 +39,7 @@ public partial class Presence
         {
             try
             {
-                var me = await Api.GetMeAsync();
+                await Api.GetMeAsync();
             }
             catch { }
 
