@@ -163,8 +163,7 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
             if (string.IsNullOrEmpty(t)) { Nav.NavigateTo("/login"); return; }
             try
             {
-                var n = await Api.GetNotebookAsync(Id);
-                _notes = n ?? new();
+                _notes = await Api.GetNotebookAsync(Id) ?? new();
             }
             catch (Exception ex)
             {
@@ -188,8 +187,7 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
                 _reply = "";
                 // The reload runs after _ok is set. If it throws, both the sent notice and the
                 // error message are shown.
-                var n = await Api.GetNotebookAsync(Id);
-                _notes = n ?? new();
+                _notes = await Api.GetNotebookAsync(Id) ?? new();
             }
             catch (Exception ex) { _error = ex.Message; }
             finally { _busy = false; }

@@ -51,8 +51,7 @@ public partial class FamilyAssistant : ComponentBase, IDisposable
 
         try
         {
-            var cat = await Api.GetFamilyLessonCatalogAsync(Child.ClassRoomId);
-            _catalog = cat ?? [];
+            _catalog = await Api.GetFamilyLessonCatalogAsync(Child.ClassRoomId) ?? [];
             // An empty catalog from the server is treated like a missing one, so the pickers are
             // never blank.
             if (_catalog.Count == 0)

@@ -18,8 +18,7 @@ namespace Minevo.Apps.ParentMaui.Components.Pages
             Child.LoadFromPreferences();
             try
             {
-                var all = await Api.GetMyNotificationsAsync();
-                _list = all ?? new();
+                _list = await Api.GetMyNotificationsAsync() ?? new();
             }
             catch (Exception ex) { _list = new(); _error = ex.Message; }
         }

@@ -120,9 +120,8 @@ public class SelectChild : ComponentBase
         Child.LoadFromPreferences();
         try
         {
-            var list = await Api.GetStudentsAsync();
             // A null response is treated as no children, which renders the empty-state card.
-            _kids = list ?? new List<StudentDto>();
+            _kids = await Api.GetStudentsAsync() ?? new List<StudentDto>();
             // The return inside try still runs the finally block. forceLoad does a full reload
             // instead of an in-app navigation.
             if (_kids.Count == 1)
