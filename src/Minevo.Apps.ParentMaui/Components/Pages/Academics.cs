@@ -111,7 +111,7 @@ public class Academics : ComponentBase
         builder.OpenElement(25, "div");
         builder.AddAttribute(26, "class", "avg");
         // The hero shows the overall average when one exists and otherwise falls back to the
-        // continuous mark. Line 111 picks the caption from the same test so the label matches the
+        // continuous mark. The caption below is picked by the same test so the label matches the
         // number shown.
         builder.AddContent(27, Fmt(_acad?.Average ?? _acad?.ContinuousMark));
         builder.CloseElement();

@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace Minevo.Apps.ParentMaui.Components.Pages;
 
-/// <summary>Assistant with your scheme: Subject → Lesson → specific actions.</summary>
+/// <summary>Assistant: Subject → Lesson → specific actions.</summary>
 [Route("/assistant")]
 public partial class FamilyAssistant : ComponentBase, IDisposable
 {
