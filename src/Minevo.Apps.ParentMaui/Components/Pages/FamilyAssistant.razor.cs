@@ -154,7 +154,7 @@ public partial class FamilyAssistant : ComponentBase, IDisposable
     private async Task AskHint()
     {
         // The level used is the one before increment, so the first hint goes out at level 1.
-        await Ask("HintStep", "Hint", $"طفلي لم يفهم — أعطني تلميحاً دون الحل النهائي");
+        await Ask("HintStep", "Hint", "طفلي لم يفهم — أعطني تلميحاً دون الحل النهائي");
         if (_hint < 3)
             _hint++;
     }
