@@ -72,11 +72,11 @@ public partial class Schedule
         // If any slot has cycle 1 or 2, the schedule splits into two weeks. Slots with any other
         // value appear in both. For example, cycles {0, 1, 2} give week A {0, 1} and week B {0,
         // 2}.
-        var hasCycle = slots.Any(s => s.WeekCycle == 1);
-        var hasAlt = slots.Any(s => s.WeekCycle == 2);
+        var hasWeekA = slots.Any(s => s.WeekCycle == 1);
+        var hasWeekB = slots.Any(s => s.WeekCycle == 2);
 
         IEnumerable<(string Name, IEnumerable<ScheduleSlotDto> Part)> buckets;
-        if (hasCycle || hasAlt)
+        if (hasWeekA || hasWeekB)
         {
             buckets = new[]
             {
