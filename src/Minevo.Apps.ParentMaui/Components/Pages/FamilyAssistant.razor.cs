@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace Minevo.Apps.ParentMaui.Components.Pages;
 
-/// <summary>Assistant with your scheme: Subject → Lesson → specific actions.</summary>
+/// <summary>Assistant: Subject → Lesson → specific actions.</summary>
 [Route("/assistant")]
 public partial class FamilyAssistant : ComponentBase, IDisposable
 {
@@ -51,8 +51,7 @@ public partial class FamilyAssistant : ComponentBase, IDisposable
 
         try
         {
-            var cat = await Api.GetFamilyLessonCatalogAsync(Child.ClassRoomId);
-            _catalog = cat ?? [];
+            _catalog = await Api.GetFamilyLessonCatalogAsync(Child.ClassRoomId) ?? [];
             // An empty catalog from the server is treated like a missing one, so the pickers are
             // never blank.
             if (_catalog.Count == 0)
@@ -155,7 +154,7 @@ public partial class FamilyAssistant : ComponentBase, IDisposable
     private async Task AskHint()
     {
         // The level used is the one before increment, so the first hint goes out at level 1.
-        await Ask("HintStep", "Hint", $"طفلي لم يفهم — أعطني تلميحاً دون الحل النهائي");
+        await Ask("HintStep", "Hint", "طفلي لم يفهم — أعطني تلميحاً دون الحل النهائي");
         if (_hint < 3)
             _hint++;
     }
