@@ -23,7 +23,7 @@ public class Field : ComponentBase
     private int _present;
     private int _absent;
     private string _hallMsg = "";
-    private string _pq = "";
+    private string _pickupQuery = "";
     private SupervisorPickupLookupDto? _pickup;
     private string _visitMsg = "";
 
@@ -131,8 +131,8 @@ public class Field : ComponentBase
         b.AddAttribute(56, "class", "minevo-field");
         b.OpenElement(57, "input");
         b.AddAttribute(58, "placeholder", "اسم التلميذ");
-        b.AddAttribute(59, "value", BindConverter.FormatValue(_pq, null));
-        b.AddAttribute(60, "onchange", EventCallback.Factory.CreateBinder(this, (string v) => _pq = v, _pq, null));
+        b.AddAttribute(59, "value", BindConverter.FormatValue(_pickupQuery, null));
+        b.AddAttribute(60, "onchange", EventCallback.Factory.CreateBinder(this, (string v) => _pickupQuery = v, _pickupQuery, null));
         b.SetUpdatesAttributeName("value");
         b.CloseElement();
         b.CloseElement();
@@ -239,7 +239,7 @@ public class Field : ComponentBase
 
     private async Task Lookup()
     {
-        var rows = await Api.SearchSupervisorStudentsAsync(_pq);
+        var rows = await Api.SearchSupervisorStudentsAsync(_pickupQuery);
         // Only the first search result is used, so with several matching pupils the remaining ones
         // can't be reached from this page.
         var hit = rows.FirstOrDefault();
