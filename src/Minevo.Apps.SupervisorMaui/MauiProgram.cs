@@ -40,7 +40,7 @@ public static class MauiProgram
 #if ANDROID
                 new Xamarin.Android.Net.AndroidMessageHandler()
 #else
-                (HttpMessageHandler)new HttpClientHandler()
+                new HttpClientHandler()
 #endif
             );
 
