@@ -23,9 +23,8 @@ public partial class Home : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
-        var tok = await Tokens.GetAccessTokenAsync();
         // Without a stored token the page goes to login before any API call.
-        if (string.IsNullOrEmpty(tok)) { Nav.NavigateTo("/login"); return; }
+        if (string.IsNullOrEmpty(await Tokens.GetAccessTokenAsync())) { Nav.NavigateTo("/login"); return; }
         await Reload();
     }
 

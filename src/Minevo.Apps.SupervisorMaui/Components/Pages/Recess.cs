@@ -190,7 +190,7 @@ public class Recess : ComponentBase
         {
             // The start response is ignored. The screen is rebuilt from a fresh fetch so it
             // matches what the server holds.
-            _ = await Api.StartRecessAsync(_yard, _count);
+            await Api.StartRecessAsync(_yard, _count);
             await Load();
         }
         catch (Exception ex)
