@@ -85,12 +85,13 @@ public class ParentTests
         await using var h = await Parent(Amina);
         var cut = h.Ui.Render<P.Home>();
         cut.WaitForAssertion(() => Assert.Contains("أمينة بوزيد موجود في المدرسة", cut.Markup));
-        Assert.Contains("دخل القسم 07:50", cut.Markup);
+        var entered = (await h.Api.GetChildDayAsync(Amina, DateOnly.FromDateTime(DateTime.Today))).Events.First(e => e.Type == "Entered").OccurredAt;
+        Assert.Contains($"دخل القسم {entered.ToLocalTime():HH:mm}", cut.Markup);
         var today = (await h.Api.GetChildScheduleAsync(Amina))!.Slots.Count(s => s.DayOfWeek == (int)DateTime.Today.DayOfWeek);
         Assert.Equal([$"{today}", "2", "1"], cut.FindAll(".minevo-glance b").Select(b => b.TextContent));
         Assert.Equal(today, cut.FindAll(".minevo-timeline .row").Count);
         Assert.Equal((await h.Api.GetChildDayProgressAsync(Amina))!.Periods.Count, cut.FindAll(".period-step").Count);
-        PastPeriods(cut, "done");   // she came at 07:50
+        PastPeriods(cut, "done");   // she came in at `entered`
         Assert.Contains("تمارين الجمع بالاحتفاظ", cut.Find(".minevo-card p[style]").TextContent); // due tomorrow, before the one due in 3 days
         Assert.Equal("8", cut.Find(".minevo-bell .n").TextContent);
 

@@ -144,13 +144,16 @@ public sealed class State
             }
         }
         // Today: a pupil's "today" letter checks them in this morning; seeded events carry their hour of today.
+        // What is seeded never lies ahead of this moment: an hour still to come is now, and events keep their seeded order.
         foreach (var p in s.Students.Where(p => p.Today is "P" or "L"))
         {
             var at = new DateTimeOffset(Today.ToDateTime(new TimeOnly(p.Today == "L" ? 8 : 7, p.Today == "L" ? 20 : 50)));
-            s.Attendance.Add(new Attendance { StudentId = p.Id, Date = Today, Status = p.Today == "L" ? "Late" : "Present", Method = "Qr", CheckInAt = at });
+            s.Attendance.Add(new Attendance { StudentId = p.Id, Date = Today, Status = p.Today == "L" ? "Late" : "Present", Method = "Qr", CheckInAt = at > now ? now : at });
             s.Events.Add(new DayEvent { StudentId = p.Id, Type = "Entered", Title = p.Today == "L" ? "دخول القسم (متأخر)" : "دخول القسم", IconKey = "enter", At = at });
         }
         foreach (var e in s.Events.Where(e => e.Hour > 0)) e.At = new DateTimeOffset(Today.ToDateTime(TimeOnly.MinValue)).AddHours(e.Hour);
+        s.Events = s.Events.OrderBy(e => e.At).ToList();
+        foreach (var e in s.Events.Where(e => e.At > now)) e.At = now;
         return s;
     }
 
