@@ -105,9 +105,13 @@ public sealed class TeacherAttendanceTests
         Assert.Contains(stranger.ToString(), left);
         Assert.DoesNotContain(p["أنس"].ToString(), left);
         Assert.Equal(0, await q.FlushAsync(h.Api));
-        var flush = q.FlushAsync(h.Api);   // the stranger fails again, over the network
-        q.Enqueue(p["سارة"], "Manual");     // a check-in made meanwhile stays queued
-        Assert.Equal(0, await flush);
+        await h.School.DisposeAsync();   // the server is down: the flush waits on a new connection
+        Assert.Equal(0, await h.Ui.Renderer.Dispatcher.InvokeAsync(() =>   // on the UI thread, as the pages call them
+        {
+            var flush = q.FlushAsync(h.Api);   // the stranger fails again, over the network
+            q.Enqueue(p["سارة"], "Manual");     // a check-in made meanwhile stays queued
+            return flush;
+        }));
         Assert.Contains(p["سارة"].ToString(), Preferences.Default.Get("minevo_offline_checkins", ""));
     }
 
@@ -169,7 +173,8 @@ public sealed class TeacherAttendanceTests
         await h.Api.CheckInAsync(p["أمينة"], "Qr", late: true);
         await h.Api.MarkAbsenceAsync(p["ياسين"], "مرض");
         var cut = h.Ui.Render<Students>();
-        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".minevo-row").Count), Wait);
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll(".minevo-badge.danger")), Wait);   // today's statuses are in: the pupils may show before them
+        Assert.Equal(4, cut.FindAll(".minevo-row").Count);
         string[] Names() => cut.FindAll(".minevo-row strong").Select(s => s.TextContent.Split(' ')[0]).ToArray();
         Tap(cut, "حاضر");
         Assert.Equal(["أمينة"], Names());

@@ -22,6 +22,13 @@ public class TeacherTeachingTests
     static IElement Btn<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
         cut.FindAll("button").First(b => b.TextContent.Trim() == text);
 
+    /// <summary>The Classes page, telling when its load has ended: an answer already in when the page awaits it ends the load without a second render.</summary>
+    sealed class LoadedClasses : Classes
+    {
+        public bool Loaded { get; private set; }
+        protected override async Task OnInitializedAsync() { await base.OnInitializedAsync(); Loaded = true; }
+    }
+
     static async Task<Guid> PupilId(AppHarness h, string first) => (await h.Api.GetStudentsAsync()).Single(p => p.FirstName == first).Id;
 
     [Fact]
@@ -33,8 +40,8 @@ public class TeacherTeachingTests
         var ctx = h.Get<SelectedClassContext>();
         var cls = (await h.Api.GetClassesAsync())[0];
         ctx.Select(cls with { Id = Guid.NewGuid(), Name = "السنة الثالثة ب" });     // a class with no pupils yet shows no other class's lessons
-        var none = h.Ui.Render<Classes>();
-        none.WaitForState(() => none.RenderCount >= 2);
+        var none = h.Ui.Render<LoadedClasses>();
+        none.WaitForState(() => none.Instance.Loaded);
         Assert.Empty(none.FindAll(".minevo-row"));
         ctx.Select(cls);
         var cut = h.Ui.Render<Classes>();
